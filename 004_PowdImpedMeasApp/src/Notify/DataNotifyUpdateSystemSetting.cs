@@ -1,0 +1,9 @@
+using DS;
+using DS.Core;
+
+namespace Notify
+{
+	class DataNotifyUpdateSystemSetting
+	{
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace PowdImpedMeasApp
+{
+    class CDevCommandInfo
+    {
+        public Action<IDataDevOutput> PostProc { get; set; }
+    }
+}

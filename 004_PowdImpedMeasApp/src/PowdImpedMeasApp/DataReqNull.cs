@@ -1,0 +1,11 @@
+namespace PowdImpedMeasApp
+{
+    class DataReqNull : IDataDevReq, IDataDevOutput
+    {
+        public bool IsSuccess { get; set; }
+
+        public DataReqNull()
+        {
+        }
+    }
+}

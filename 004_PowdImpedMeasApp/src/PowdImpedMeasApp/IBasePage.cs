@@ -1,0 +1,7 @@
+namespace PowdImpedMeasApp
+{
+    interface IBasePage
+    {
+        string PageName { get; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.ObjectModel;
+
+namespace PowdImpedMeasApp
+{
+    interface IChartCommon
+    {
+        ObservableCollection<IDataChartInput> InputDatas { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace PowdImpedMeasApp
+{
+    interface ICloseable
+    {
+        void Close();
+    }
+}

@@ -1,0 +1,6 @@
+namespace PowdImpedMeasApp
+{
+    public interface ICommServer<T>
+    {
+    }
+}

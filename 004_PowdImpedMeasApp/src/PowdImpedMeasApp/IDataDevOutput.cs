@@ -1,0 +1,7 @@
+namespace PowdImpedMeasApp
+{
+    public interface IDataDevOutput
+    {
+        bool IsSuccess { get; set; }
+    }
+}

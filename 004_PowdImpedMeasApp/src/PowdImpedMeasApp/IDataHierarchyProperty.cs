@@ -1,0 +1,8 @@
+namespace PowdImpedMeasApp
+{
+    public interface IDataHierarchyProperty<PROPERTY>
+        where PROPERTY : DataCommon<PROPERTY>, IDataHierarchyProperty<PROPERTY>, new()
+    {
+        DataHierarchy<PROPERTY> Owner { get; set; }
+    }
+}

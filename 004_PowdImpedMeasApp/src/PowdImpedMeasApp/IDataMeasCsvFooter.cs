@@ -1,0 +1,7 @@
+namespace PowdImpedMeasApp
+{
+    interface IDataMeasCsvFooter
+    {
+        DataMeasCsvFooterCommon Common { get; set; }
+    }
+}

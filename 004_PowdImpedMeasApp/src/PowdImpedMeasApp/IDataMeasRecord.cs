@@ -1,0 +1,11 @@
+using System;
+
+namespace PowdImpedMeasApp
+{
+    interface IDataMeasRecord
+    {
+        int Index { get; set; }
+        DateTime MeasTime { get; set; }
+        HoldDouble Temp { get; set; }
+    }
+}

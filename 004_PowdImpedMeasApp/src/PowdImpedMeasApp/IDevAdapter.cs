@@ -1,0 +1,7 @@
+namespace PowdImpedMeasApp
+{
+    interface IDevAdapter
+    {
+        bool Measure(DataCtrlMeas result);
+    }
+}

@@ -1,0 +1,7 @@
+namespace PowdImpedMeasApp
+{
+    public interface IMeasStorage
+    {
+        double GetFrequency(int index);
+    }
+}

@@ -1,0 +1,10 @@
+namespace VariableSpace
+{
+    /// <summary>
+    /// 変数書き込みIF
+    /// </summary>
+    public interface IVariableWriter : IVariable
+    {
+        object Data { set; }
+    }
+}
