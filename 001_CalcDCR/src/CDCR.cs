@@ -388,7 +388,7 @@ namespace CalcDCR
                     f1 = m_siftDataList[inData.F1Pos].Freq;
                     f2 = m_siftDataList[inData.F2Pos].Freq;
                     f1pos = inData.F1Pos;
-                    f2pos = inData.F1Pos;
+                    f2pos = inData.F2Pos;
 
                     //f1/f2の関係チェック
                     if (f2 < f1)
