@@ -1,5 +1,4 @@
 using DS;
-using DS.Core;
 
 namespace Notify
 {

@@ -23,7 +23,7 @@ namespace PowdImpedMeasApp
         /// </summary>
         public DataCommon()
         {
-            m_wlog = new CLocalLogWrapper(this.GetType().Name, new DS.Helper.E_LOG_ID[] { DS.Helper.E_LOG_ID.APP });
+            m_wlog = new CLocalLogWrapper(this.GetType().Name, new E_LOG_ID[] { E_LOG_ID.APP });
             Initialize();
         }
 

@@ -120,6 +120,7 @@ namespace PowdImpedMeasApp
             Date = src.Date;
             MatName = src.MatName;
             ValuePress = src.ValuePress;
+            EUnitWait = src.EUnitWait;
             ValueDisp = src.ValueDisp;
         }
         #endregion

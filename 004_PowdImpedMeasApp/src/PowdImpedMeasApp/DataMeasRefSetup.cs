@@ -1,5 +1,3 @@
-using DS.Devices.LCRMeter;
-using DS.Devices.Micro;
 
 namespace PowdImpedMeasApp
 {

@@ -1,4 +1,3 @@
-using DS.Devices.LCRMeter;
 
 namespace PowdImpedMeasApp
 {

@@ -1,5 +1,4 @@
 using DS.Helper;
-using Brilavel.CCP.LCR.Control;
 
 
 namespace PowdImpedMeasApp

@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.Runtime.CompilerServices;
 
 using DS;
-using DS.Core;
 using VariableSpace;
 
 namespace TaskCtrl

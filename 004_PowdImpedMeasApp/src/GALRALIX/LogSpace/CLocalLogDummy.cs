@@ -1,10 +1,11 @@
 using System;
 using System.Runtime.CompilerServices;
+using DS.LogSpace;
 
 namespace GALRALIX.LogSpace
 {
 	// Logger
-	public class CLocalLogDummy : ILocalLog, GALRALIX.LogSpace.INotifyLogWriter
+	public class CLocalLogDummy : ILocalLog, INotifyLogWriter
 	{
 
 		private const string LOG_DIR_NAME = @"LOG\";
@@ -301,34 +302,34 @@ namespace GALRALIX.LogSpace
 
 		public void Trace(string strMod, string strLog, [CallerFilePath] string strFilePath = "", [CallerLineNumber] int iLineNumber = -1, [CallerMemberName] string strMemberName = "")
 		{
-			Output(GALRALIX.LogSpace.LOG_LEVEL.TRACE, strMod, strMemberName, strLog, strFilePath, iLineNumber);
+			Output(LOG_LEVEL.TRACE, strMod, strMemberName, strLog, strFilePath, iLineNumber);
 		}
 
 		// Trace
 		public void Trace(DateTime dtOccur, string strMod, string strLog, [CallerFilePath] string strFilePath = "", [CallerLineNumber] int iLineNumber = -1, [CallerMemberName] string strMemberName = "")
 		{
-			Output(GALRALIX.LogSpace.LOG_LEVEL.TRACE, dtOccur, strMod, strMemberName, strLog, strFilePath, iLineNumber);
+			Output(LOG_LEVEL.TRACE, dtOccur, strMod, strMemberName, strLog, strFilePath, iLineNumber);
 		}
 		public void Info(string strMod, string strLog, [CallerFilePath] string strFilePath = "", [CallerLineNumber] int iLineNumber = -1, [CallerMemberName] string strMemberName = "")
 		{
-			Output(GALRALIX.LogSpace.LOG_LEVEL.INFO, strMod, strMemberName, strLog, strFilePath, iLineNumber);
+			Output(LOG_LEVEL.INFO, strMod, strMemberName, strLog, strFilePath, iLineNumber);
 		}
 		public void Info(DateTime dtOccur, string strMod, string strLog, [CallerFilePath] string strFilePath = "", [CallerLineNumber] int iLineNumber = -1, [CallerMemberName] string strMemberName = "")
 		{
-			Output(GALRALIX.LogSpace.LOG_LEVEL.INFO, dtOccur, strMod, strMemberName, strLog, strFilePath, iLineNumber);
+			Output(LOG_LEVEL.INFO, dtOccur, strMod, strMemberName, strLog, strFilePath, iLineNumber);
 		}
 		public void Warning(string strMod, string strLog, [CallerFilePath] string strFilePath = "", [CallerLineNumber] int iLineNumber = -1, [CallerMemberName] string strMemberName = "")
 		{
-			Output(GALRALIX.LogSpace.LOG_LEVEL.WARNING, strMod, strMemberName, strLog, strFilePath, iLineNumber);
+			Output(LOG_LEVEL.WARNING, strMod, strMemberName, strLog, strFilePath, iLineNumber);
 		}
 		public void Warning(DateTime dtOccur, string strMod, string strLog, [CallerFilePath] string strFilePath = "", [CallerLineNumber] int iLineNumber = -1, [CallerMemberName] string strMemberName = "")
 		{
-			Output(GALRALIX.LogSpace.LOG_LEVEL.WARNING, dtOccur, strMod, strMemberName, strLog, strFilePath, iLineNumber);
+			Output(LOG_LEVEL.WARNING, dtOccur, strMod, strMemberName, strLog, strFilePath, iLineNumber);
 		}
 		public void Err(string strMod, string strLog, [CallerFilePath] string strFilePath = "", [CallerLineNumber] int iLineNumber = -1, [CallerMemberName] string strMemberName = "")
 		{
 			DateTime dtOccur = DateTime.Now;
-			Output(GALRALIX.LogSpace.LOG_LEVEL.ERR, dtOccur, strMod, strMemberName, strLog, strFilePath, iLineNumber);
+			Output(LOG_LEVEL.ERR, dtOccur, strMod, strMemberName, strLog, strFilePath, iLineNumber);
 
 			if (this.m_errorLogger != null)
 			{
@@ -337,7 +338,7 @@ namespace GALRALIX.LogSpace
 		}
 		public void Err(DateTime dtOccur, string strMod, string strLog, [CallerFilePath] string strFilePath = "", [CallerLineNumber] int iLineNumber = -1, [CallerMemberName] string strMemberName = "")
 		{
-			Output(GALRALIX.LogSpace.LOG_LEVEL.ERR, dtOccur, strMod, strMemberName, strLog, strFilePath, iLineNumber);
+			Output(LOG_LEVEL.ERR, dtOccur, strMod, strMemberName, strLog, strFilePath, iLineNumber);
 
 			if (this.m_errorLogger != null)
 			{
@@ -357,7 +358,7 @@ namespace GALRALIX.LogSpace
 			{
 				strLog = String.Format("catch error! <{0}>", ex.Message);
 			}
-			Output(GALRALIX.LogSpace.LOG_LEVEL.ERR, dt, strMod, strMemberName, strLog, strFilePath, iLineNumber);
+			Output(LOG_LEVEL.ERR, dt, strMod, strMemberName, strLog, strFilePath, iLineNumber);
 
 			if (this.m_errorLogger != null)
 			{
@@ -375,7 +376,7 @@ namespace GALRALIX.LogSpace
 			{
 				strLog = String.Format("catch error! <{0}>", ex.Message);
 			}
-			Output(GALRALIX.LogSpace.LOG_LEVEL.ERR, dtOccur, strMod, strMemberName, strLog, strFilePath, iLineNumber);
+			Output(LOG_LEVEL.ERR, dtOccur, strMod, strMemberName, strLog, strFilePath, iLineNumber);
 
 			if (this.m_errorLogger != null)
 			{
@@ -386,16 +387,16 @@ namespace GALRALIX.LogSpace
 
 		public void Debug(string strMod, string strLog, [CallerFilePath] string strFilePath = "", [CallerLineNumber] int iLineNumber = -1, [CallerMemberName] string strMemberName = "")
 		{
-			Output(GALRALIX.LogSpace.LOG_LEVEL.DEBUG, strMod, strMemberName, strLog, strFilePath, iLineNumber);
+			Output(LOG_LEVEL.DEBUG, strMod, strMemberName, strLog, strFilePath, iLineNumber);
 		}
 		public void Debug(DateTime dtOccur, string strMod, string strLog, [CallerFilePath] string strFilePath = "", [CallerLineNumber] int iLineNumber = -1, [CallerMemberName] string strMemberName = "")
 		{
-			Output(GALRALIX.LogSpace.LOG_LEVEL.DEBUG, dtOccur, strMod, strMemberName, strLog, strFilePath, iLineNumber);
+			Output(LOG_LEVEL.DEBUG, dtOccur, strMod, strMemberName, strLog, strFilePath, iLineNumber);
 		}
 		public void Operate(string strMod, string strLog, [CallerFilePath] string strFilePath = "", [CallerLineNumber] int iLineNumber = -1, [CallerMemberName] string strMemberName = "")
 		{
 			DateTime dtOccur = DateTime.Now;
-			Output(GALRALIX.LogSpace.LOG_LEVEL.OPERATE, dtOccur, strMod, strMemberName, strLog, strFilePath, iLineNumber);
+			Output(LOG_LEVEL.OPERATE, dtOccur, strMod, strMemberName, strLog, strFilePath, iLineNumber);
 			if (this.m_opeLogger != null)
 			{
 				m_opeLogger.Operate(dtOccur, strMod, strLog, strFilePath, iLineNumber, strMemberName);
@@ -403,7 +404,7 @@ namespace GALRALIX.LogSpace
 		}
 		public void Operate(DateTime dtOccur, string strMod, string strLog, [CallerFilePath] string strFilePath = "", [CallerLineNumber] int iLineNumber = -1, [CallerMemberName] string strMemberName = "")
 		{
-			Output(GALRALIX.LogSpace.LOG_LEVEL.OPERATE, strMod, strMemberName, strLog, strFilePath, iLineNumber);
+			Output(LOG_LEVEL.OPERATE, strMod, strMemberName, strLog, strFilePath, iLineNumber);
 			if (this.m_opeLogger != null)
 			{
 				m_opeLogger.Operate(dtOccur, strMod, strLog, strFilePath, iLineNumber, strMemberName);
@@ -411,20 +412,20 @@ namespace GALRALIX.LogSpace
 		}
 		public void Action(string strMod, string strLog, [CallerFilePath] string strFilePath = "", [CallerLineNumber] int iLineNumber = -1, [CallerMemberName] string strMemberName = "")
 		{
-			Output(GALRALIX.LogSpace.LOG_LEVEL.ACTION, strMod, strMemberName, strLog, strFilePath, iLineNumber);
+			Output(LOG_LEVEL.ACTION, strMod, strMemberName, strLog, strFilePath, iLineNumber);
 		}
 		public void Action(DateTime dtOccur, string strMod, string strLog, [CallerFilePath] string strFilePath = "", [CallerLineNumber] int iLineNumber = -1, [CallerMemberName] string strMemberName = "")
 		{
-			Output(GALRALIX.LogSpace.LOG_LEVEL.ACTION, dtOccur, strMod, strMemberName, strLog, strFilePath, iLineNumber);
+			Output(LOG_LEVEL.ACTION, dtOccur, strMod, strMemberName, strLog, strFilePath, iLineNumber);
 		}
 
 		public void Performance(string strMod, string strLog, [CallerFilePath] string strFilePath = "", [CallerLineNumber] int iLineNumber = -1, [CallerMemberName] string strMemberName = "")
 		{
-			Output(GALRALIX.LogSpace.LOG_LEVEL.PERFORM, strMod, strMemberName, strLog, strFilePath, iLineNumber);
+			Output(LOG_LEVEL.PERFORM, strMod, strMemberName, strLog, strFilePath, iLineNumber);
 		}
 		public void Performance(DateTime dtOccur, string strMod, string strLog, [CallerFilePath] string strFilePath = "", [CallerLineNumber] int iLineNumber = -1, [CallerMemberName] string strMemberName = "")
 		{
-			Output(GALRALIX.LogSpace.LOG_LEVEL.PERFORM, dtOccur, strMod, strMemberName, strLog, strFilePath, iLineNumber);
+			Output(LOG_LEVEL.PERFORM, dtOccur, strMod, strMemberName, strLog, strFilePath, iLineNumber);
 		}
 
 		private string helper_GetLogLevelString(LOG_LEVEL nLevel)
