@@ -26,6 +26,10 @@ namespace PowdImpedMeasApp
         public static DataMeasRefSetup MeasRefSetupData { get; private set; }
         /// <summary>アプリ設定</summary>
         public static DataAppSettings AppSettingsData { get; private set; }
+        /// <summary>校正結果</summary>
+        public static DataCalib CalibData { get; private set; }
+        /// <summary>測定ページの設定（試料・保存先・測定モード）</summary>
+        public static DataPageMeas PageMeasSetting { get; private set; }
         /// <summary>LCRメータ機種情報（既定）</summary>
         public static DataLcrType LcrTypeDefault { get; private set; }
         /// <summary>LCRメータ機種情報（MeterTypes フォルダ）</summary>
@@ -34,6 +38,10 @@ namespace PowdImpedMeasApp
         public static DataRmType RmTypeDefault { get; private set; }
         /// <summary>抵抗計機種情報（MeterTypes フォルダ）</summary>
         public static List<DataRmType> RmTypeInfos { get; private set; }
+        /// <summary>デバイス接続タスク</summary>
+        internal static CTaskConnect DevConnManager { get; private set; }
+        /// <summary>測定タスク</summary>
+        internal static CTaskMeas DevMeasTask { get; private set; }
         /// <summary>メインウィンドウ</summary>
         public static Window TopWindow { get; private set; }
         #endregion
@@ -80,6 +88,8 @@ namespace PowdImpedMeasApp
             MeasRefSetupData = new DataMeasRefSetup();
             MeasRefSetupData.Copy(MeasSetupData);
             AppSettingsData = ReadSetting<DataAppSettings>(CGFunc.GetSettingXmlFilePath(E_SCREEN_TYPE.APP_SETTING));
+            CalibData = ReadSetting<DataCalib>(CGFunc.GetSettingXmlFilePath(E_SCREEN_TYPE.CALIB));
+            PageMeasSetting = ReadSetting<DataPageMeas>(CGFunc.GetSettingXmlFilePath(CGDefine.SETTINGS_XML_SETUP));
 
             CDecimalSeparator.SetApp();
             CResourceDictionaryHelper.SetFontScale(CGDefine.APP_FONT_SCALE);
@@ -87,6 +97,10 @@ namespace PowdImpedMeasApp
             // タスク
             m_taskSecurity = new CTaskSecurity(LogManager.App);
             m_taskSecurity.TaskStart();
+            DevConnManager = new CTaskConnect(LogManager.App);
+            DevConnManager.TaskStart();
+            DevMeasTask = new CTaskMeas(LogManager.App);
+            DevMeasTask.TaskStart();
 
             TopWindow = new MainWindow();
             TopWindow.Show();
@@ -97,6 +111,8 @@ namespace PowdImpedMeasApp
         /// </summary>
         protected override void OnExit(ExitEventArgs e)
         {
+            DevMeasTask?.TaskStop();
+            DevConnManager?.TaskStop();
             m_taskSecurity?.TaskStop();
             m_wlog?.LogInf("Exit application.");
             LogManager?.Terminate();

@@ -112,7 +112,7 @@ namespace PowdImpedMeasApp
                 m_wlog = new CLocalLogWrapper(name);
 
                 this.m_devLcr = devLcr;
-                this.m_measCmd = meas.CreateMeasCmd(E_DEVTYP_NO.DNO_LCR_MET);
+                this.m_measCmd = meas.CreateMeasCmd(E_DEVTYP_NO.DNO_LCR_MET, null);
                 this.m_setVCmd = new CDevCmdSetCV(logger, devLcr, "Set Volt " + devLcr.Name);
 
                 this.m_repeatNum = App.ManagerData.MeasSetup.MeasLevel.AutoCvRetryCount.Value;

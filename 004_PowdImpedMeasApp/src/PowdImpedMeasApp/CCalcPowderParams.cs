@@ -261,7 +261,7 @@ namespace PowdImpedMeasApp
                 {
                     measStatus = E_MEAS_VAL_ERR_LCR.OTHER_ERR;
                 }
-                if (CDevStatMgr.GetStatus(measStatus) == E_MEAS_RANK.NORMAL)
+                if (CDevStatMgr.GetStatus(measStatus) == E_STATUS.SUCCESS)
                 {
                     p.RsRdcOhm = rec.Data.Rs.D;
                 }
@@ -399,7 +399,7 @@ namespace PowdImpedMeasApp
                 {
                     measStatus = E_MEAS_VAL_ERR_LCR.OTHER_ERR;
                 }
-                if (CDevStatMgr.GetStatus(measStatus) == E_MEAS_RANK.NORMAL)
+                if (CDevStatMgr.GetStatus(measStatus) == E_STATUS.SUCCESS)
                 {
                     p.RsRdcOhm = rec.Data.Rs.D;
                 }
@@ -1085,7 +1085,7 @@ namespace PowdImpedMeasApp
             { return double.NaN; }
 
             E_MEAS_VAL_ERR_LCR measStatusE_MEAS_VAL_ERR_LCR = (E_MEAS_VAL_ERR_LCR)measStatus;
-            if (CDevStatMgr.GetStatus(measStatusE_MEAS_VAL_ERR_LCR) != E_MEAS_RANK.NORMAL)
+            if (CDevStatMgr.GetStatus(measStatusE_MEAS_VAL_ERR_LCR) != E_STATUS.SUCCESS)
             { return double.NaN; }
 
             return 1 / ((-2) * Math.PI * FreqHz * XOhm);
@@ -1128,7 +1128,7 @@ namespace PowdImpedMeasApp
             { return double.NaN; }
 
             E_MEAS_VAL_ERR_LCR measStatusE_MEAS_VAL_ERR_LCR = (E_MEAS_VAL_ERR_LCR)measStatus;
-            if (CDevStatMgr.GetStatus(measStatusE_MEAS_VAL_ERR_LCR) != E_MEAS_RANK.NORMAL)
+            if (CDevStatMgr.GetStatus(measStatusE_MEAS_VAL_ERR_LCR) != E_STATUS.SUCCESS)
             { return double.NaN; }
 
             return GetRp(RsOhm, XOhm);
@@ -1144,7 +1144,7 @@ namespace PowdImpedMeasApp
             { return double.NaN; }
 
             E_MEAS_VAL_ERR_LCR measStatusE_MEAS_VAL_ERR_LCR = (E_MEAS_VAL_ERR_LCR)measStatus;
-            if (CDevStatMgr.GetStatus(measStatusE_MEAS_VAL_ERR_LCR) != E_MEAS_RANK.NORMAL)
+            if (CDevStatMgr.GetStatus(measStatusE_MEAS_VAL_ERR_LCR) != E_STATUS.SUCCESS)
             { return double.NaN; }
 
             return (-1) / ((2 * Math.PI) * FreqHz) * XOhm / (Math.Pow(RsOhm, 2) + Math.Pow(XOhm, 2));

@@ -1,6 +1,5 @@
-using Brilavel.Util;
 using System;
-using static Brilavel.Util.CComManager;
+using static PowdImpedMeasApp.CComManager;
 
 namespace PowdImpedMeasApp
 {

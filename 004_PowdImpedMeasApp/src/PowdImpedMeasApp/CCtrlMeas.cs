@@ -3,14 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using DS.Log;
-using DS.Log.LogControl;
 using DS.LogSpace;
 using DS.Tools;
-using Brilavel.Trns.Dev_Param;
-using Kdc = Brilavel.Trns.Kdcr_Define.Hpw1232_Common_Define;
-using Brilavel.Trns.Clac.CalcDCR;
-using DS.WPF.ResEditView;
 
 namespace PowdImpedMeasApp
 {
@@ -609,7 +603,7 @@ namespace PowdImpedMeasApp
                 DataCtrlMeas item = csvSaveList[dataLine];
 
                 var err = m_csv.Save(item);
-                if (err != CMeasCsv.E_ERR_CD.NONE)
+                if (err != CMeasCsv.E_ERR_CD.SUCCESS)
                 {
                     m_wlog.LogErr($"Failed save meas csv record. ({err}, line:{dataLine})");
                     saveResult = false;
@@ -700,7 +694,7 @@ namespace PowdImpedMeasApp
 
                 // 測定データ保存.フッター
                 var err = m_csv.SaveFooter();
-                if (err != CMeasCsv.E_ERR_CD.NONE)
+                if (err != CMeasCsv.E_ERR_CD.SUCCESS)
                 {
                     m_wlog.LogErr($"Failed save meas csv record. ({err})");
                     return false;
@@ -745,7 +739,7 @@ namespace PowdImpedMeasApp
                 return false;
             }
 
-            if (m_managerInfo.Other.Debug.DebugFunction == Manage.IMeasOtherControl.E_DEBUG_FUNCTION.FUNC_CSVDUMP)
+            if (m_managerInfo.Other.Debug.DebugFunction == E_DEBUG_FUNCTION.FUNC_CSVDUMP)
             {
                 m_dcrWrapper.DumpCalcDcr(m_csv.MeasSavePath, calcResult);
             }

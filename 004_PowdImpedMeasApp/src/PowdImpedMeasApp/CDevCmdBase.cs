@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using DS.CalibSCS;
 using DS.LogSpace;
-using PowdImpedMeasApp.Model.TheRepo;
 using DS.Tools;
 
 namespace PowdImpedMeasApp

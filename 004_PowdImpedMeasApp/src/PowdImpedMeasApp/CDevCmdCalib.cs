@@ -1,6 +1,4 @@
-using DS.CalibSCS;
 using DS.LogSpace;
-using PowdImpedMeasApp.Model.TheRepo;
 
 namespace PowdImpedMeasApp
 {

@@ -1,6 +1,5 @@
 using System;
 using DS.LogSpace;
-using PowdImpedMeasApp.Model.TheRepo;
 
 namespace PowdImpedMeasApp
 {

@@ -1,4 +1,3 @@
-using PowdImpedMeasApp.Model.TheRepo;
 
 namespace PowdImpedMeasApp
 {

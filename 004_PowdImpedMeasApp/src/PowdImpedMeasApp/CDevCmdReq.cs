@@ -66,8 +66,8 @@ namespace PowdImpedMeasApp
 
                 switch (m_dev.DevNo)
                 {
-                    case E_DEVTYP_NO.LCR_DEVICE:
-                    case E_DEVTYP_NO.RM_DEVICE:
+                    case E_DEVTYP_NO.DNO_LCR_MET:
+                    case E_DEVTYP_NO.DNO_RES_MET:
                         targetDev = m_dev as IDevMeasBase;
                         break;
                     default:

@@ -1,4 +1,3 @@
-using Brilavel.DS1030.SpecialTool.PowderResistanceMeasurement;
 using System;
 using System.Collections.Generic;
 using System.Linq;

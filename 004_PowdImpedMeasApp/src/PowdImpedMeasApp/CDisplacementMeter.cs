@@ -241,7 +241,7 @@ namespace PowdImpedMeasApp
 
                 // コマンドを送信して戻り値があるか確認
                 string recvMsg;
-                if (!m_commCtrl.SendAndReceive(CHK_CONN_CMD, out recvMsg, timeout: -1) || string.IsNullOrEmpty(recvMsg))
+                if (!m_commCtrl.SendAndReceive(CHK_CONN_CMD, out recvMsg, timeoutMs: -1) || string.IsNullOrEmpty(recvMsg))
                 {
                     return false;
                 }

@@ -163,5 +163,186 @@ namespace PowdImpedMeasApp
         /// <summary>抵抗計</summary>
         DNO_RES_MET,
     }
+    /// <summary>デバイスの接続方式</summary>
+    public enum E_CONNECT_TYPE
+    {
+        /// <summary>USB(シリアル)</summary>
+        SERIAL_USB,
+    }
+
+    /// <summary>COMポートの状態</summary>
+    public enum E_COM_STATUS
+    {
+        /// <summary>不明</summary>
+        UNKNOWN,
+        /// <summary>接続中</summary>
+        CONNECT,
+        /// <summary>切断を検知</summary>
+        KNOW_DISCONNECT,
+    }
+
+    /// <summary>通信エラー</summary>
+    public enum E_ERR_COMM
+    {
+        NONE,
+        CONNECT_FAILED,
+        NOT_FOUND_PORT,
+        NOT_OPEN_PORT,
+        SEND_FAILED,
+        SEND_TIMEOUT,
+        RECV_FAILED,
+        RECV_TIMEOUT,
+        RECV_STOP,
+        CHKEC_DEVICE_FAILED,
+        PROG_ERR,
+    }
+
+    /// <summary>デバイスコマンドのエラー</summary>
+    public enum E_DEV_CMD_ERR
+    {
+        ERR_INTERNAL,
+        ERR_NOT_CONN,
+        ERR_DEVICE_SET,
+        ERR_DEVICE_PREMEAS,
+        ERR_DEVICE_MEAS,
+        ERR_DEVICE_CHECK_CALIB,
+        ERR_DEVICE_CALIB,
+        ERR_DEVICE_CALIB_RESULT,
+        ERR_DEVICE_CANCEL_CALIB,
+    }
+
+    /// <summary>校正の種類</summary>
+    public enum E_CALIB_TYPE
+    {
+        /// <summary>ロードセル</summary>
+        LOAD_CELL,
+        /// <summary>厚み（軽荷重）</summary>
+        THICKNESS_LIGHT,
+        /// <summary>厚み（重荷重）</summary>
+        THICKNESS_HEAVY,
+        /// <summary>LCR開放補正</summary>
+        LCR_OPEN,
+        /// <summary>LCR短絡補正</summary>
+        LCR_SHORT,
+        /// <summary>抵抗計ゼロアジャスト</summary>
+        RM,
+    }
+    #endregion
+
+    #region 測定値のステータス（計測器の生のステータス値と一致させる。STAT_VALID は有効値＝NORMAL）
+
+    /// <summary>LCRメータの測定ステータス（計測器の応答の先頭の値）</summary>
+    public enum E_MEAS_VAL_ERR_LCR
+    {
+        NORMAL = 0,
+        STAT_VALID = NORMAL,
+        NO_MEAS = 1,
+        REF_VAL_OUT = 2,
+        DISP_OUT = 3,
+        LEVEL_ERR = 4,
+        HI_Z_OUT = 5,
+        PLUS_OVER = 7,
+        MINUS_OVER = -7,
+        SAMPLE_ERR = 9,
+        NC_B_H = 12,
+        NC_B_L = 13,
+        NC_B_HL = 14,
+        NC_A_H = 15,
+        NC_A_L = 16,
+        NC_A_HL = 17,
+        TC_ERR = 18,
+        OVER_CURR = 19,
+        /// <summary>その他（計測器が返さない値）</summary>
+        OTHER_ERR = -1,
+    }
+
+    /// <summary>抵抗計の測定ステータス</summary>
+    public enum E_MEAS_VAL_ERR_RM
+    {
+        NORMAL = 0,
+        STAT_VALID = NORMAL,
+        OVER_RANGE = 1,
+        MEAS_ERR = 2,
+        OTHER_ERR = 3,
+    }
+
+    /// <summary>圧力計の測定ステータス</summary>
+    public enum E_MEAS_VAL_ERR_PM
+    {
+        NORMAL = 0,
+        STAT_VALID = NORMAL,
+        PLUS_OVER = 1,
+        MINUS_OVER = 2,
+        OTHER_ERR = 3,
+    }
+
+    /// <summary>変位計の測定ステータス</summary>
+    public enum E_MEAS_VAL_ERR_DM
+    {
+        NORMAL = 0,
+        STAT_VALID = NORMAL,
+        AMP_ERR = 1,
+        PLUS_OVER = 2,
+        MINUS_OVER = 3,
+        DISP_ERR = 4,
+        OTHER_ERR = 5,
+    }
+    #endregion
+
+    #region 測定
+
+    /// <summary>測定エラー</summary>
+    public enum E_MEAS_ERR
+    {
+        SUCCESS,
+        UNKNOWN,
+        NOT_CONNECT,
+        FAILED_COMMUNICATION,
+        FAILED_MEASURE,
+        AUTO_CV_RETRY_MAX,
+        AUTO_CV_MIN_REACHED,
+        AUTO_CV_MONI_VOLT_ERR,
+        PRESSURE_OVER,
+        FAILED_GET_SETTINGS,
+        FAILED_SAVE_CSV,
+        INTERNAL,
+    }
+
+    /// <summary>AutoCVのエラー</summary>
+    public enum E_AUTO_CV_ERR
+    {
+        SUCCESS,
+        NOT_CONNECT,
+        FAILED_SET_VOLT,
+        FAILED_MEAS,
+        FAILED_GET_MEAS,
+        FAILED_ERR_MONCV,
+        REACH_MIN,
+        REACH_UPPER_LIMIT,
+        INTERNAL,
+    }
+
+    /// <summary>Rの再編集状態（測定CSVのフッター）</summary>
+    public enum E_REDIT_MODE
+    {
+        /// <summary>未編集</summary>
+        NON_EDIT = 0,
+    }
+
+    /// <summary>DCRのデータ抽出方法</summary>
+    public enum E_DCR_EXTRA_METHOD
+    {
+        /// <summary>自動抽出</summary>
+        AUTO,
+        /// <summary>再編集（F1/F2指定）</summary>
+        REDIT,
+    }
+
+    /// <summary>DCRの円の適合方法</summary>
+    public enum E_DCR_FITTING_METHOD
+    {
+        /// <summary>最小二乗法</summary>
+        NORMAL,
+    }
     #endregion
 }

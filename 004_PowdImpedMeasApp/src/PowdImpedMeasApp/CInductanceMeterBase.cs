@@ -498,7 +498,7 @@ namespace PowdImpedMeasApp
         {
             string[] res = null;
 
-            if (measLevel.MeasLevel == E_MEASUREMENT_LEVEL.AUTO_MODE)
+            if (measLevel.MeasLevel == E_MEAS_LEVEL.AUTO)
             {
                 /// AutoMode
                 res = GetCommandSetLev(measLevel.AutoSignalMode, measLevel.AutoVoltage);

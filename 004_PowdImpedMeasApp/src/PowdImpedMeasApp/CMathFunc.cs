@@ -1,6 +1,5 @@
 #region Using
 
-using PowdImpedMeasApp.Measure;
 using System;
 using System.Collections.Generic;
 using System.Windows;

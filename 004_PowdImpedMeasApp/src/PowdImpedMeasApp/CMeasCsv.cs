@@ -112,7 +112,7 @@ namespace PowdImpedMeasApp
 
                     if (!Enum.IsDefined(typeof(E_MEAS_VAL_ERR_LCR), recordSweep.Data.Status)) { return false; }
                     statLcr = (E_MEAS_VAL_ERR_LCR)recordSweep.Data.Status;
-                    if (CDevStatMgr.GetStatus(statLcr) != E_STATUS.OK) { return false; }
+                    if (CDevStatMgr.GetStatus(statLcr) != E_STATUS.SUCCESS) { return false; }
                     break;
 
                 case E_MEAS_MODE.AC_CONT:
@@ -121,7 +121,7 @@ namespace PowdImpedMeasApp
 
                     if (!Enum.IsDefined(typeof(E_MEAS_VAL_ERR_LCR), recordCont.Data.Status)) { return false; }
                     statLcr = (E_MEAS_VAL_ERR_LCR)recordCont.Data.Status;
-                    if (CDevStatMgr.GetStatus(statLcr) != E_STATUS.OK) { return false; }
+                    if (CDevStatMgr.GetStatus(statLcr) != E_STATUS.SUCCESS) { return false; }
                     break;
 
                 case E_MEAS_MODE.DC:
@@ -130,7 +130,7 @@ namespace PowdImpedMeasApp
 
                     if (!Enum.IsDefined(typeof(E_MEAS_VAL_ERR_RM), recordDc.Data.Status)) { return false; }
                     statRm = (E_MEAS_VAL_ERR_RM)recordDc.Data.Status;
-                    if (CDevStatMgr.GetStatus(statRm) != E_STATUS.OK) { return false; }
+                    if (CDevStatMgr.GetStatus(statRm) != E_STATUS.SUCCESS) { return false; }
                     break;
 
                 default:

@@ -366,7 +366,7 @@ namespace PowdImpedMeasApp {
                 var rmSets = measSettings.MeasRefSettings.RmSettings;
                 string[] cmds;
                 var speedVal = CGDefine.RmSpeedEnum[rmSets.Speed];
-                if (E_RANGE_AUTO.ON == rmSets.RangeAuto) {
+                if (E_ON_OFF.ON == rmSets.RangeAuto) {
                     cmds = new string[] {
                         ":RESistance:RANGe:AUTO ON",
                         ":SAMPle:RATE " + speedVal,

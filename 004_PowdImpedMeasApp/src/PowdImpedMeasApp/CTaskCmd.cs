@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.RightsManagement;
 using DS.LogSpace;
-using DS.LogSpace.Util;
 
 namespace PowdImpedMeasApp
 {

@@ -755,7 +755,7 @@ namespace PowdImpedMeasApp
         {
             if (err != prevErr)
             {
-                m_wlog.LogErr(message, iLineNumber, strMemberName);
+                m_wlog.LogErr(message, iLineNumber: iLineNumber, strMemberName: strMemberName);
             }
             return err;
         }

@@ -10,10 +10,6 @@ using D = System.Diagnostics;
 
 namespace PowdImpedMeasApp
 {
-    using static PkgLocalLog.LogManager;
-    using static PkgException.CException;
-    using static CConstV;
-	using static PkgLProper.LPropBase;
     using static PowdImpedMeasApp.CCtrlMeas;
     using SW = System.Diagnostics.Stopwatch;
 
@@ -1043,7 +1039,7 @@ namespace PowdImpedMeasApp
                 if(outputDm != null && outputPm != null && outputDm.IsSuccess && outputPm.IsSuccess
                    && outputDm.MeasData.DispData != null && outputPm.MeasData.PressData != null)
                 {
-                    if(CDevStatMgr.GetStatus((int)outputDm.MeasData.DispData.Status) == E_STATUS.SUCCESS && CDevStatMgr.GetStatus((int)outputPm.MeasData.PressData.Status) == E_STATUS.SUCCESS)
+                    if(CDevStatMgr.GetStatus(outputDm.MeasData.DispData.Status) == E_STATUS.SUCCESS && CDevStatMgr.GetStatus(outputPm.MeasData.PressData.Status) == E_STATUS.SUCCESS)
                     {
                         outputDm.MeasData.DispData.CorrectValue = m_correctThick.GetCorrectDispValue(outputDm.MeasData.DispData.Value, outputPm.MeasData.PressData.Value);
                     }
@@ -1742,8 +1738,8 @@ namespace PowdImpedMeasApp
 
             if (measData.LcrData.IsSet())
             {
-                stat = CDevStatMgr.GetStatus((int)measData.LcrData.Status);
-                statMsgBase = CDevStatMgr.GetMeasStatMsg((int)measData.LcrData.Status);
+                stat = CDevStatMgr.GetStatus(measData.LcrData.Status);
+                statMsgBase = CDevStatMgr.GetMeasStatMsg(measData.LcrData.Status);
                 if (this.CheckMeasValueError(stat, statMsgBase))
                 {
                     isStop = true;
@@ -1752,8 +1748,8 @@ namespace PowdImpedMeasApp
 
             if (measData.ResistData.IsSet())
             {
-                stat = CDevStatMgr.GetStatus((int)measData.ResistData.Status);
-                statMsgBase = CDevStatMgr.GetMeasStatMsg((int)measData.ResistData.Status);
+                stat = CDevStatMgr.GetStatus(measData.ResistData.Status);
+                statMsgBase = CDevStatMgr.GetMeasStatMsg(measData.ResistData.Status);
                 if (this.CheckMeasValueError(stat, statMsgBase))
                 {
                     isStop = true;
@@ -2053,7 +2049,7 @@ namespace PowdImpedMeasApp
         {
             double f = 0;
             // DCはAutoCV無し
-            if (settings.MeasLevel.MeasLevel != E_MEAS_LEVEL_TYP.LEVEL_FIXED)
+            if (settings.MeasLevel.MeasLevel != E_MEAS_LEVEL.MANUAL)
             {
                 switch (mode)
                 {

@@ -58,7 +58,7 @@ namespace DS.Tools
         /// </summary>
         /// <param name="value">数値文字列</param>
         /// <param name="separator">数値文字列の小数点区切り文字</param>
-        public static string ConvertDecimalSeparator(string value, string separator)
+        public static string ConvertDecimalSeparator(this string value, string separator)
         {
             return value.Replace(separator, CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
         }
@@ -78,7 +78,7 @@ namespace DS.Tools
         /// <summary>
         /// 数値を小数点「.」の文字列にする
         /// </summary>
-        public static string DoubleToStringPeriod(double value, string format = null)
+        public static string DoubleToStringPeriod(this double value, string format = null)
         {
             return value.ToString(format, CultureInfo.InvariantCulture);
         }
@@ -115,8 +115,13 @@ namespace DS.Tools
         /// <summary>
         /// 数値を列挙値にする
         /// </summary>
+        /// <exception cref="ArgumentException">定義されていない値</exception>
         public static T EnumCast<T>(int value) where T : struct
         {
+            if (!Enum.IsDefined(typeof(T), value))
+            {
+                throw new ArgumentException($"{value} is not defined in {typeof(T).Name}.");
+            }
             return (T)Enum.ToObject(typeof(T), value);
         }
 
@@ -125,7 +130,7 @@ namespace DS.Tools
         /// </summary>
         public static T EnumCast<T>(int value, T defaultValue) where T : struct
         {
-            return Enum.IsDefined(typeof(T), value) ? EnumCast<T>(value) : defaultValue;
+            return Enum.IsDefined(typeof(T), value) ? (T)Enum.ToObject(typeof(T), value) : defaultValue;
         }
         #endregion
 

@@ -1,0 +1,9 @@
+namespace PowdImpedMeasApp
+{
+    /// <summary>
+    /// 通信ポート探索の条件（CCommSerialPortSearchCondition）
+    /// </summary>
+    interface ICommSearchCondition
+    {
+    }
+}
