@@ -26,6 +26,8 @@ namespace PowdImpedMeasApp
         public static DataMeasRefSetup MeasRefSetupData { get; private set; }
         /// <summary>アプリ設定</summary>
         public static DataAppSettings AppSettingsData { get; private set; }
+        /// <summary>計測器通信設定</summary>
+        public static DataCommunicationSettings CommunicationSettingsData { get; private set; }
         /// <summary>LCRメータ機種情報（既定）</summary>
         public static DataLcrType LcrTypeDefault { get; private set; }
         /// <summary>LCRメータ機種情報（MeterTypes フォルダ）</summary>
@@ -80,6 +82,7 @@ namespace PowdImpedMeasApp
             MeasRefSetupData = new DataMeasRefSetup();
             MeasRefSetupData.Copy(MeasSetupData);
             AppSettingsData = ReadSetting<DataAppSettings>(CGFunc.GetSettingXmlFilePath(E_SCREEN_TYPE.APP_SETTING));
+            CommunicationSettingsData = ReadSetting<DataCommunicationSettings>(CGFunc.GetSettingXmlFilePath(E_SCREEN_TYPE.COMM_SETTING));
 
             CDecimalSeparator.SetApp();
             CResourceDictionaryHelper.SetFontScale(CGDefine.APP_FONT_SCALE);

@@ -19,5 +19,35 @@ namespace PowdImpedMeasApp
             Top = CGDefine.DEFAULT_WINDOW_TOP;
             WindowState = CGDefine.DEFAULT_WINDOW_STATE;
         }
+
+        #region メニュー
+        /// <summary>
+        /// アプリ設定画面を開く（閉じた後、小数点区切り文字の変更を反映する）
+        /// </summary>
+        private void MenuAppSettings_Click(object sender, RoutedEventArgs e)
+        {
+            new AppSettingsWindow { Owner = this }.ShowDialog();
+            if (CDecimalSeparator.IsChangeApp())
+            {
+                CDecimalSeparator.SetApp();
+            }
+        }
+
+        /// <summary>
+        /// 計測器通信設定画面を開く
+        /// </summary>
+        private void MenuCommunicationSettings_Click(object sender, RoutedEventArgs e)
+        {
+            new CommunicationSettingsWindow { Owner = this }.ShowDialog();
+        }
+
+        /// <summary>
+        /// 自動アップデートを実行する
+        /// </summary>
+        private void MenuAutoUpdate_Click(object sender, RoutedEventArgs e)
+        {
+            new CAutoUpdate(App.LogManager.App).Execution();
+        }
+        #endregion
     }
 }
