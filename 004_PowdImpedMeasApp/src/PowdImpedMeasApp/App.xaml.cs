@@ -26,6 +26,8 @@ namespace PowdImpedMeasApp
         public static DataMeasRefSetup MeasRefSetupData { get; private set; }
         /// <summary>アプリ設定</summary>
         public static DataAppSettings AppSettingsData { get; private set; }
+        /// <summary>計測器通信設定</summary>
+        public static DataCommunicationSettings CommunicationSettingsData { get; private set; }
         /// <summary>校正結果</summary>
         public static DataCalib CalibData { get; private set; }
         /// <summary>測定ページの設定（試料・保存先・測定モード）</summary>
@@ -88,6 +90,7 @@ namespace PowdImpedMeasApp
             MeasRefSetupData = new DataMeasRefSetup();
             MeasRefSetupData.Copy(MeasSetupData);
             AppSettingsData = ReadSetting<DataAppSettings>(CGFunc.GetSettingXmlFilePath(E_SCREEN_TYPE.APP_SETTING));
+            CommunicationSettingsData = ReadSetting<DataCommunicationSettings>(CGFunc.GetSettingXmlFilePath(E_SCREEN_TYPE.COMM_SETTING));
             CalibData = ReadSetting<DataCalib>(CGFunc.GetSettingXmlFilePath(E_SCREEN_TYPE.CALIB));
             PageMeasSetting = ReadSetting<DataPageMeas>(CGFunc.GetSettingXmlFilePath(CGDefine.SETTINGS_XML_SETUP));
 
