@@ -7,7 +7,7 @@ namespace DS.Helper
 {
     /// <summary>
     /// CSVファイル読み書きクラス
-    /// 書込みはフィールドをそのまま区切り文字で結合し、読込みはダブルクォートを外して分割する。
+    /// フィールドはそのまま読み書きする（書込みは区切り文字で結合、読込みはクォートの外の区切り文字で分割）。
     /// </summary>
     public class CCsv : IDisposable
     {
@@ -76,38 +76,28 @@ namespace DS.Helper
             return lines.ToArray();
         }
 
+        /// <summary>
+        /// 区切り文字で分割する（ダブルクォートの中の区切り文字では分割しない。フィールドはそのまま返す）
+        /// </summary>
         private string[] Split(string line)
         {
             var fields = new List<string>();
-            var field = new StringBuilder();
+            int start = 0;
             bool quoted = false;
             for (int i = 0; i < line.Length; i++)
             {
-                char c = line[i];
-                if (c == '"')
+                if (line[i] == '"')
                 {
-                    if (quoted && i + 1 < line.Length && line[i + 1] == '"')
-                    {
-                        field.Append('"');
-                        i++;
-                    }
-                    else
-                    {
-                        quoted = !quoted;
-                    }
+                    quoted = !quoted;
                 }
                 else if (!quoted && string.CompareOrdinal(line, i, Delimiters, 0, Delimiters.Length) == 0)
                 {
-                    fields.Add(field.ToString());
-                    field.Clear();
-                    i += Delimiters.Length - 1;
-                }
-                else
-                {
-                    field.Append(c);
+                    fields.Add(line.Substring(start, i - start));
+                    start = i + Delimiters.Length;
+                    i = start - 1;
                 }
             }
-            fields.Add(field.ToString());
+            fields.Add(line.Substring(start));
             return fields.ToArray();
         }
         #endregion
