@@ -32,6 +32,8 @@ namespace PowdImpedMeasApp
         public static DataCalib CalibData { get; private set; }
         /// <summary>測定ページの設定（試料・保存先・測定モード）</summary>
         public static DataPageMeas PageMeasSetting { get; private set; }
+        /// <summary>閲覧ページの設定（閲覧ファイルの一覧・比較チャートの軸）</summary>
+        public static DataPageViewer PageViewerSetting { get; private set; }
         /// <summary>LCRメータ機種情報（既定）</summary>
         public static DataLcrType LcrTypeDefault { get; private set; }
         /// <summary>LCRメータ機種情報（MeterTypes フォルダ）</summary>
@@ -93,6 +95,7 @@ namespace PowdImpedMeasApp
             CommunicationSettingsData = ReadSetting<DataCommunicationSettings>(CGFunc.GetSettingXmlFilePath(E_SCREEN_TYPE.COMM_SETTING));
             CalibData = ReadSetting<DataCalib>(CGFunc.GetSettingXmlFilePath(E_SCREEN_TYPE.CALIB));
             PageMeasSetting = ReadSetting<DataPageMeas>(CGFunc.GetSettingXmlFilePath(CGDefine.SETTINGS_XML_SETUP));
+            PageViewerSetting = ReadSetting<DataPageViewer>(CGFunc.GetSettingXmlFilePath(CGDefine.SETTINGS_XML_VIEWER));
 
             CDecimalSeparator.SetApp();
             CResourceDictionaryHelper.SetFontScale(CGDefine.APP_FONT_SCALE);

@@ -415,7 +415,7 @@ namespace PowdImpedMeasApp
             E_MEAS_MODE mode;
             IDataMeasCsv data;
             CMeasCsv.E_ERR_CD err_cd = m_measCsv.Load(fileName, out mode, out data);
-            if (err_cd != CMeasCsv.E_ERR_CD.CD_OK)
+            if (err_cd != CMeasCsv.E_ERR_CD.SUCCESS)
             {
                 m_wlog.LogErr($"Load csv failed.(cd:{err_cd}, {fileName})");
                 return E_VIEW_ERR.ERR_LOAD_MEAS_CSV;
@@ -493,7 +493,7 @@ namespace PowdImpedMeasApp
             {
                 CMeasCsv measCsv = new CMeasCsv(m_log);
                 CMeasCsv.E_ERR_CD err_cd = measCsv.Load(fileName, out  mode, out data);
-                if (err_cd != CMeasCsv.E_ERR_CD.CD_OK)
+                if (err_cd != CMeasCsv.E_ERR_CD.SUCCESS)
                 {
                     m_wlog.LogErr($"Load csv failed.(cd:{err_cd}, {fileName})");
                     return E_VIEW_ERR.ERR_LOAD_MEAS_CSV;
@@ -611,7 +611,7 @@ namespace PowdImpedMeasApp
             IDataMeasCsv data;
             CMeasCsv measCsv = new CMeasCsv(m_log);
             CMeasCsv.E_ERR_CD err_cd = measCsv.Load(fileName, out mode, out data);
-            if (err_cd != CMeasCsv.E_ERR_CD.CD_OK)
+            if (err_cd != CMeasCsv.E_ERR_CD.SUCCESS)
             {
                 m_wlog.LogErr($"Load csv failed.(cd:{err_cd}, {fileName})");
                 return;
@@ -815,7 +815,7 @@ namespace PowdImpedMeasApp
                    .OrderBy(item => !File.Exists(item.FileName) ? DateTime.MaxValue : File.GetCreationTimeUtc(item.FileName)).ToList();
 
                 CResultCsv.E_ERR_CD ret = m_resCsv.Save(fileName,meas, true);
-                if (ret != CResultCsv.E_ERR_CD.CD_OK)
+                if (ret != CResultCsv.E_ERR_CD.SUCCESS)
                 {
                     m_wlog.LogErr($"Failed to save result data.({ret}, {fileName})");
                     return false;
@@ -903,7 +903,7 @@ namespace PowdImpedMeasApp
             try
             {
                 // Relese時、「ダンプファイル出力動作」が有効でない時は行わない
-                if (m_managerInfo.Other.Debug.DebugFunction != E_FUNC_MODE.FUNC_ON ||
+                if (m_managerInfo.Other.Debug.DebugFunction != E_DEBUG_FUNCTION.FUNC_CSVDUMP ||
                     m_appIni.Debug_DumpAllPointPowderParams <= 0)
                 {
                     return;

@@ -1,13 +1,10 @@
 #region Using
 
-using DS.ControlHelperLibrary;
 using DS.Helper;
 using DS.LogSpace;
-using DS.ResultRecord;
 using DS.Tools;
 using Microsoft.Win32;
 using PowdImpedMeasApp;
-using PowdImpedMeasApp.Tuner;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -4,7 +4,6 @@ using DS.Tools;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
-using PowdImpedMeasApp.Model;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -614,7 +613,7 @@ namespace PowdImpedMeasApp
                     if (Enum.IsDefined(typeof(E_MEAS_VAL_ERR_LCR), item.Data.Status))
                     {
                         E_MEAS_VAL_ERR_LCR status = (E_MEAS_VAL_ERR_LCR)item.Data.Status;
-                        if (CDevStatMgr.GetStatus(status) == E_DEV_STAT.NORMAL)
+                        if (CDevStatMgr.GetStatus(status) == E_STATUS.SUCCESS)
                         {
                             point.X.ElementData.Add(item.Data.Rs.D);
                             point.Y.ElementData.Add(item.Data.X.D);
@@ -678,7 +677,7 @@ namespace PowdImpedMeasApp
                     if (Enum.IsDefined(typeof(E_MEAS_VAL_ERR_LCR), item.Data.Status))
                     {
                         E_MEAS_VAL_ERR_LCR status = (E_MEAS_VAL_ERR_LCR)item.Data.Status;
-                        if (CDevStatMgr.GetStatus(status) == E_DEV_STAT.NORMAL)
+                        if (CDevStatMgr.GetStatus(status) == E_STATUS.SUCCESS)
                         {
                             point.X.ElementData.Add(i);
                             foreach (var datas in positiveList)
@@ -740,7 +739,7 @@ namespace PowdImpedMeasApp
                     if (Enum.IsDefined(typeof(E_MEAS_VAL_ERR_RM), item.Data.Status))
                     {
                         E_MEAS_VAL_ERR_RM status = (E_MEAS_VAL_ERR_RM)item.Data.Status;
-                        if (CDevStatMgr.GetStatus(status) == E_DEV_STAT.NORMAL)
+                        if (CDevStatMgr.GetStatus(status) == E_STATUS.SUCCESS)
                         {
                             point.X.ElementData.Add(i);
                             foreach (var datas in positiveList)

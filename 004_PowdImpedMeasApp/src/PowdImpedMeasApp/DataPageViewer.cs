@@ -266,7 +266,7 @@ namespace PowdImpedMeasApp
             // フォルダ内の閲覧ファイル数を超えていないかのチェック
             if (bUpdateIsEnableCheckedFile == true)
             {
-                foreach (var file in m_files.Child)
+                foreach (DataPageViewerFile file in m_files.Child)
                 {
                     var fileCount = m_checkedFolderFileDict.ContainsKey(file) ? m_checkedFolderFileDict[file].Count : 0;
                     if (m_checkedFileMaxCount <= fileCount)

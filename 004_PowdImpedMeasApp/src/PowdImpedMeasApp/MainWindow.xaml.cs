@@ -18,6 +18,8 @@ namespace PowdImpedMeasApp
             Left = CGDefine.DEFAULT_WINDOW_LEFT;
             Top = CGDefine.DEFAULT_WINDOW_TOP;
             WindowState = CGDefine.DEFAULT_WINDOW_STATE;
+            var pageViewer = new Page3_Viewer();
+            tabPages.Items.Add(new System.Windows.Controls.TabItem { Header = pageViewer.PageName, Content = pageViewer });
         }
 
         #region メニュー
