@@ -327,6 +327,8 @@ namespace PowdImpedMeasApp
     {
         /// <summary>未編集</summary>
         NON_EDIT = 0,
+        /// <summary>再編集済み</summary>
+        EDIT = 1,
     }
 
     /// <summary>DCRのデータ抽出方法</summary>

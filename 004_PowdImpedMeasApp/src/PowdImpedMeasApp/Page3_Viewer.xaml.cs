@@ -106,6 +106,33 @@ namespace PowdImpedMeasApp
         }
 
         /// <summary>
+        /// 選択中の測定ファイルのRを再編集する（保存したらチャートを更新し、再編集済みにする）
+        /// </summary>
+        private void ButtonREdit_Click(object sender, RoutedEventArgs e)
+        {
+            var node = treeFiles.SelectedItem as DataPageViewerFile;
+            DataPageViewerFile[] files = node?.GetFiles();
+            if (files == null || files.Length != 1 || files[0] != node)
+            {
+                CMessageBox.ShowErrorMessage("ERR041-003");
+                return;
+            }
+            var page = new PageResultEdit { Owner = Window.GetWindow(this) };
+            if (!page.LoadFile(node.Property.Path))
+            {
+                CMessageBox.ShowErrorMessage("ERR040-001", node.Property.Path);
+                return;
+            }
+            page.REditSaved += (s, args) =>
+            {
+                m_vm.ReUpdateChartOneItem(args.MeasCsvFileName);
+                node.Property.IsREdit = true;
+                m_vm.Save();
+            };
+            page.ShowDialog();
+        }
+
+        /// <summary>
         /// 解析結果CSVファイルの保存
         /// </summary>
         private void ButtonSaveResultCsv_Click(object sender, RoutedEventArgs e)

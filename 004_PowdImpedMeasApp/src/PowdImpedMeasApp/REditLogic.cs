@@ -8,14 +8,8 @@ using OxyPlot.Axes;
 using System.Windows;
 using System.Linq.Expressions;
 using System.Xml.Serialization;
-using FileHelper = CalcDCR.CFileHelper;
 using DS.Helper;
-using PowdImpedMeasApp.Helper;
-using PowdImpedMeasApp.REdit.Dialog;
-using PowdImpedMeasApp.Analyze;
 using static PowdImpedMeasApp.PageResultEdit;
-using Brilavel.Util;
-using DS.WPFCommon.Helper;
 using System.Xaml;
 using OxyPlot.Wpf;
 
