@@ -103,11 +103,11 @@ namespace PowdImpedMeasApp
 
             switch (levelInfo.MeasLevel)
             {
-                case E_MEAS_LEVEL_MODE.Auto:
+                case E_MEAS_LEVEL.AUTO:
                     builder.Append("Auto " + CGDefine.LcrSignalModeEnum[levelInfo.AutoSignalMode] + " ");
                     builder.Append(GetExtDoubleString(levelInfo.AutoVoltage) + " V\n");
                     break;
-                case E_MEAS_LEVEL_MODE.Manual:
+                case E_MEAS_LEVEL.MANUAL:
                     switch (levelInfo.ManualSignalMode)
                     {
                         case E_LCR_SIGNAL_MODE.CC:
@@ -158,7 +158,7 @@ namespace PowdImpedMeasApp
             StringBuilder builder = new StringBuilder();
 
             builder.Append("Range: ");
-            if (lcrInfo.RangeAuto == true)
+            if (lcrInfo.RangeAuto == E_ON_OFF.ON)
             {
                 builder.Append("Auto");
             }
@@ -194,7 +194,7 @@ namespace PowdImpedMeasApp
             StringBuilder builder = new StringBuilder();
 
             builder.Append("Range: ");
-            if (rmInfo.RangeAuto == true)
+            if (rmInfo.RangeAuto == E_ON_OFF.ON)
             {
                 builder.Append("Auto");
             }

@@ -44,6 +44,11 @@ namespace PowdImpedMeasApp
 
         private static MessageBoxResult Show(string id, object[] args, MessageBoxButton button, MessageBoxImage image)
         {
+            if (!Application.Current.Dispatcher.CheckAccess())
+            {
+                // タスク・バックグラウンド処理からの表示は UI スレッドで行う
+                return Application.Current.Dispatcher.Invoke(() => Show(id, args, button, image));
+            }
             string message = string.Format(App.AppMessage.GetMessage(id), args);
             return MessageBox.Show(App.TopWindow, message, CGDefine.AppTitle, button, image);
         }

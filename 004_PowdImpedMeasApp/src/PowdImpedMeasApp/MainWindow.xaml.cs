@@ -7,6 +7,9 @@ namespace PowdImpedMeasApp
     /// </summary>
     public partial class MainWindow : Window
     {
+        /// <summary>測定ページ</summary>
+        private readonly PageMeas m_pageMeas;
+
         /// <summary>
         /// コンストラクタ
         /// </summary>
@@ -18,6 +21,8 @@ namespace PowdImpedMeasApp
             Left = CGDefine.DEFAULT_WINDOW_LEFT;
             Top = CGDefine.DEFAULT_WINDOW_TOP;
             WindowState = CGDefine.DEFAULT_WINDOW_STATE;
+            m_pageMeas = new PageMeas();
+            tabPages.Items.Add(new System.Windows.Controls.TabItem { Header = m_pageMeas.PageName, Content = m_pageMeas });
         }
 
         #region メニュー
