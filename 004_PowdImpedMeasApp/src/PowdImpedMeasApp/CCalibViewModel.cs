@@ -1,6 +1,4 @@
 using DS.Helper;
-using DS.Json;
-using DS.MessageBox;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -878,7 +876,7 @@ namespace PowdImpedMeasApp
             }
 
             // デバッグ機能（厚さ補正時のデータダンプ）が押されていれば取得
-            if (E_DEBUG_FUNC.DUMP_CORRECT_THICKNESS == Manager.Other.Debug.DebugFunction)
+            if (E_DEBUG_FUNCTION.DUMP_CORRECT_THICKNESS == Manager.Other.Debug.DebugFunction)
             {
                 var cCorrectThickness = new CCorrectThickness();
                 cCorrectThickness.Dump(CCorrectThickness.E_DUMP_REC_TIMING.CORRECTION);
@@ -1102,7 +1100,7 @@ namespace PowdImpedMeasApp
             var curSeq = CurrentSequence;
             switch (MeasMode)
             {
-                case E_MEAS_MODE.AC:
+                case E_MEAS_MODE.AC_SWEEP: case E_MEAS_MODE.AC_CONT:
                     switch (CurrentSequence)
                     {
                         case E_CALIB_TYPE.LOAD_CELL:    CurrentSequence = E_CALIB_TYPE.LOAD_CELL;       break;
@@ -1142,7 +1140,7 @@ namespace PowdImpedMeasApp
             var curSeq = CurrentSequence;
             switch (MeasMode)
             {
-                case E_MEAS_MODE.AC:
+                case E_MEAS_MODE.AC_SWEEP: case E_MEAS_MODE.AC_CONT:
                     switch (CurrentSequence)
                     {
                         case E_CALIB_TYPE.LOAD_CELL:    CurrentSequence = E_CALIB_TYPE.THICKNESS_LIGHT;    break;
@@ -1182,7 +1180,7 @@ namespace PowdImpedMeasApp
             var curSeq = CurrentSequence;
             switch (MeasMode)
             {
-                case E_MEAS_MODE.AC:
+                case E_MEAS_MODE.AC_SWEEP: case E_MEAS_MODE.AC_CONT:
                     switch (CurrentSequence)
                     {
                         case E_CALIB_TYPE.LOAD_CELL:    CurrentSequence = E_CALIB_TYPE.THICKNESS_LIGHT;   break;

@@ -53,6 +53,15 @@ namespace PowdImpedMeasApp
         {
             new CAutoUpdate(App.LogManager.App).Execution();
         }
+
+        /// <summary>
+        /// 校正画面を開く（閉じた後、測定ページの校正日を更新する）
+        /// </summary>
+        private void MenuCalib_Click(object sender, RoutedEventArgs e)
+        {
+            new CalibWindow(m_pageMeas.CtrlMeas) { Owner = this }.ShowDialog();
+            m_pageMeas.ShowCalibInfo();
+        }
         #endregion
     }
 }
