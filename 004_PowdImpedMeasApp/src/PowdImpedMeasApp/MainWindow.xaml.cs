@@ -7,6 +7,9 @@ namespace PowdImpedMeasApp
     /// </summary>
     public partial class MainWindow : Window
     {
+        /// <summary>測定ページ</summary>
+        private readonly PageMeas m_pageMeas;
+
         /// <summary>
         /// コンストラクタ
         /// </summary>
@@ -18,6 +21,8 @@ namespace PowdImpedMeasApp
             Left = CGDefine.DEFAULT_WINDOW_LEFT;
             Top = CGDefine.DEFAULT_WINDOW_TOP;
             WindowState = CGDefine.DEFAULT_WINDOW_STATE;
+            m_pageMeas = new PageMeas();
+            tabPages.Items.Add(new System.Windows.Controls.TabItem { Header = m_pageMeas.PageName, Content = m_pageMeas });
             var pageViewer = new Page3_Viewer();
             tabPages.Items.Add(new System.Windows.Controls.TabItem { Header = pageViewer.PageName, Content = pageViewer });
         }
@@ -49,6 +54,15 @@ namespace PowdImpedMeasApp
         private void MenuAutoUpdate_Click(object sender, RoutedEventArgs e)
         {
             new CAutoUpdate(App.LogManager.App).Execution();
+        }
+
+        /// <summary>
+        /// 校正画面を開く（閉じた後、測定ページの校正日を更新する）
+        /// </summary>
+        private void MenuCalib_Click(object sender, RoutedEventArgs e)
+        {
+            new CalibWindow(m_pageMeas.CtrlMeas) { Owner = this }.ShowDialog();
+            m_pageMeas.ShowCalibInfo();
         }
         #endregion
     }
