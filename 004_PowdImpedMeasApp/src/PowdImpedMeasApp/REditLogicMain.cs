@@ -40,11 +40,17 @@ namespace PowdImpedMeasApp
         private E_REDIT_COMMON_CALC_TYPE m_calcType;
         private PlotModel m_model;
         private PlotController m_controller;
+        private string m_fileName;
+        private List<E_REDIT_COMMON_CALC_TYPE> m_calcTypes = new List<E_REDIT_COMMON_CALC_TYPE>();
         #endregion
 
         #region プロパティ
         /// <summary>測定CSVファイル</summary>
-        public string FileName { get; private set; }
+        public string FileName
+        {
+            get { return m_fileName; }
+            private set { SetProperty(ref m_fileName, value); }
+        }
 
         /// <summary>測定モード</summary>
         public E_MEAS_MODE MeasMode { get; private set; }
@@ -54,7 +60,11 @@ namespace PowdImpedMeasApp
             new ObservableCollection<CREditCursorInfo> { new CREditCursorInfo(), new CREditCursorInfo() };
 
         /// <summary>選べる計算方法（掃引：フィッティング、連続・直流：平均または1点）</summary>
-        public List<E_REDIT_COMMON_CALC_TYPE> CalcTypes { get; private set; } = new List<E_REDIT_COMMON_CALC_TYPE>();
+        public List<E_REDIT_COMMON_CALC_TYPE> CalcTypes
+        {
+            get { return m_calcTypes; }
+            private set { SetProperty(ref m_calcTypes, value); }
+        }
 
         /// <summary>計算方法</summary>
         public E_REDIT_COMMON_CALC_TYPE CalcType
