@@ -99,11 +99,6 @@ namespace PowdImpedMeasApp
     /// </summary>
     class DataPowderParamItem
     {
-        #region 定数
-        /// <summary>Rの演算エラー値（CDCR の DCR エラー値）</summary>
-        private const double R_ERR_VALUE = -2000;
-        #endregion
-
         #region プロパティ
         public int Index { get; set; }
         public int DiameterMM { get; set; }
@@ -172,7 +167,7 @@ namespace PowdImpedMeasApp
         /// </summary>
         public bool IsErrR()
         {
-            return FittingStatus1 != 0 || FittingStatus2 != 0 || ROhm == R_ERR_VALUE || double.IsNaN(ROhm);
+            return FittingStatus1 != 0 || FittingStatus2 != 0 || ROhm == CDCRWrapper.GetDcrDefaultValue() || double.IsNaN(ROhm);
         }
 
         /// <summary>
