@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -88,7 +89,8 @@ namespace PowdImpedMeasApp
             }
             string text = CGDefine.DevNoToNameTbl[devNo] + ": "
                 + (info.IsConect && info.DevInfo != null ? info.DevInfo.DtlName + " (" + info.DevInfo.Port + ")" : "not connected");
-            Dispatcher.BeginInvoke(new Action(() => m_connText[devNo].Text = text));
+            // 接続中の機種が変わるので、測定条件の概要も描き直す
+            Dispatcher.BeginInvoke(new Action(() => { m_connText[devNo].Text = text; ShowSetupDisp(); }));
         }
 
         /// <summary>
@@ -144,13 +146,19 @@ namespace PowdImpedMeasApp
         }
 
         /// <summary>
-        /// 測定条件の概要を表示する
+        /// 測定条件の概要と、接続中の機種（未接続なら既定の機種）のレンジ・ケーブル長の選択肢を表示する
         /// </summary>
         private void ShowSetupDisp()
         {
             var lcrType = m_ctrlMeas.GetConnectLcrDevInfo()?.OptionObject as DataLcrType;
             var rmType = m_ctrlMeas.GetConnectRmDevInfo()?.OptionObject as DataRmType;
             txtSetupDisp.Text = new CMeasSetupDisp().GetString(App.PageMeasSetting.ModeInfo.MeasMode, lcrType, rmType);
+            cmbLcrRange.ItemsSource = (lcrType ?? App.LcrTypeDefault).Ranges;
+            cmbLcrRange.SelectedValue = App.MeasSetupData.LcrSettings.RangeValue;
+            cmbLcrCable.ItemsSource = (lcrType ?? App.LcrTypeDefault).Cabels;
+            cmbLcrCable.SelectedValue = App.MeasSetupData.LcrSettings.CableLength;
+            cmbRmRange.ItemsSource = (rmType ?? App.RmTypeDefault).Ranges;
+            cmbRmRange.SelectedValue = App.MeasSetupData.RmSettings.RangeValue;
         }
 
         /// <summary>
@@ -197,13 +205,35 @@ namespace PowdImpedMeasApp
         }
 
         /// <summary>
-        /// 測定開始
+        /// 測定開始（測定モードの計測器に測定条件を設定してから）
         /// </summary>
-        private void ButtonStart_Click(object sender, RoutedEventArgs e)
+        private async void ButtonStart_Click(object sender, RoutedEventArgs e)
         {
             m_wlog.LogOpe("Click [Start].");
             ApplySettings();
             txtStatus.Text = "";
+            btnStart.IsEnabled = false;
+            E_DEVTYP_NO devNo = App.PageMeasSetting.ModeInfo.MeasMode == E_MEAS_MODE.DC ? E_DEVTYP_NO.DNO_RES_MET : E_DEVTYP_NO.DNO_LCR_MET;
+            IDevCmd setCmd = m_ctrlMeas.CreateSetParamCmd(devNo, new DataMeasCondition(), null);
+            bool isSet = await Task.Run(() =>
+            {
+                try
+                {
+                    return setCmd.Execute();
+                }
+                catch (Exception ex)
+                {
+                    // 計測器の例外は呼び出し側で扱う
+                    m_wlog.LogErr(ex);
+                    return false;
+                }
+            });
+            btnStart.IsEnabled = true;
+            if (!isSet)
+            {
+                CMessageBox.ShowErrorMessage(setCmd.GetLastErr()?.ErrMajor == E_DEV_CMD_ERR.ERR_NOT_CONN ? "ERR011-008" : "ERR011-007");
+                return;
+            }
             if (!m_ctrlMeas.StartMeasMode(this, new DataMeasCondition()))
             {
                 CMessageBox.ShowErrorMessage("ERR000-001");
@@ -229,6 +259,29 @@ namespace PowdImpedMeasApp
         {
             m_wlog.LogOpe("Click [Reconnect].");
             m_ctrlMeas.SetReConnect();
+        }
+
+        /// <summary>
+        /// 接続中の機種のリスト（レンジ・ケーブル長）で選んだ項目を測定条件に書く
+        /// </summary>
+        private void ComboMeterList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // レンジは値（計測器へ送る）と名前（機種が変わったときの変換に使う）の両方を書く
+            object item = ((ComboBox)sender).SelectedItem;
+            if (item is DataLcrTypeRangeItem lcrRange)
+            {
+                App.MeasSetupData.LcrSettings.RangeValue = lcrRange.Value;
+                App.MeasSetupData.LcrSettings.RangeName = lcrRange.Name;
+            }
+            else if (item is DataRmTypeRangeItem rmRange)
+            {
+                App.MeasSetupData.RmSettings.RangeValue = rmRange.Value;
+                App.MeasSetupData.RmSettings.RangeName = rmRange.Name;
+            }
+            else if (item is string cable)
+            {
+                App.MeasSetupData.LcrSettings.CableLength = cable;
+            }
         }
 
         /// <summary>
