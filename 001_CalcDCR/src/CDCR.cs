@@ -245,7 +245,7 @@ namespace CalcDCR
             catch (System.Exception e)
             {
                 System.Diagnostics.Debug.Write(e.ToString());
-                throw;
+                m_extraStatus = E_EXTRA_STATUS.EXCEPTION_OTHER;
             }
             finally
             {
@@ -286,6 +286,14 @@ namespace CalcDCR
 
             // すでにソート済みの場合はそのまま返す
             if (sortedFreqsList.SequenceEqual(inData.FreqsList))
+            {
+                return sortedInput;
+            }
+
+            if (inData.RsList == null || inData.XList == null || inData.StatList == null ||
+                inData.RsList.Length != inData.FreqsList.Length ||
+                inData.XList.Length != inData.FreqsList.Length ||
+                inData.StatList.Length != inData.FreqsList.Length)
             {
                 return sortedInput;
             }
@@ -450,14 +458,10 @@ namespace CalcDCR
         /// <param name="src">コピー元</param>
         private void CopyInData(DataDcrInput src)
         {
-            m_inDataBk.FreqsList = new double[src.FreqsList.Length];
-            Array.Copy(src.FreqsList, m_inDataBk.FreqsList, src.FreqsList.Length);
-            m_inDataBk.RsList = new double[src.RsList.Length];
-            Array.Copy(src.RsList, m_inDataBk.RsList, src.RsList.Length);
-            m_inDataBk.XList = new double[src.XList.Length];
-            Array.Copy(src.XList, m_inDataBk.XList, src.XList.Length);
-            m_inDataBk.StatList = new int[src.StatList.Length];
-            Array.Copy(src.StatList, m_inDataBk.StatList, src.StatList.Length);
+            m_inDataBk.FreqsList = src.FreqsList?.ToArray();
+            m_inDataBk.RsList = src.RsList?.ToArray();
+            m_inDataBk.XList = src.XList?.ToArray();
+            m_inDataBk.StatList = src.StatList?.ToArray();
 
             m_inDataBk.DataExtraMethodNo = src.DataExtraMethodNo;
             m_inDataBk.FittingMethodNo = src.FittingMethodNo;
@@ -983,6 +987,7 @@ namespace CalcDCR
             var coordX = theta.Select(item => centerX + radius * Math.Cos(item)).ToArray();
             var coordY = theta.Select(item => centerY + radius * Math.Sin(item)).ToArray();
 
+            if (m_isDump)
             using (var csv = new CCsv(DUMP_FILE_PSEUDO, "w"))
             {
                 csv.WriteLine("[pseudo]");

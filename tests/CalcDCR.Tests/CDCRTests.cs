@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -24,6 +25,8 @@ namespace CalcDCR.Tests
         [Fact]
         public void Calc_SweepOnCircle_GivesItsDcr()
         {
+            // Dump 無効なら疑似円を求めても .\pseudo.csv は書かない
+            File.Delete(@".\pseudo.csv");
             var dcr = new CDCR();
             var output = new DataDcrOutput();
 
@@ -35,6 +38,7 @@ namespace CalcDCR.Tests
             Assert.Equal(1.0, output.Beta, 9);
             Assert.True(output.F1 < output.F2);
             Assert.Equal(500, dcr.GetPseudoCircle().Radius, 6);
+            Assert.False(File.Exists(@".\pseudo.csv"));
         }
 
         [Fact]
@@ -94,6 +98,21 @@ namespace CalcDCR.Tests
             Assert.Equal(input.FreqsList[10], output.F1);
             Assert.Equal(input.FreqsList[40], output.F2);
             Assert.Equal(1000, output.DCR, 6);
+        }
+
+        [Fact]
+        public void Calc_GivenF2BeyondTheValidPoints_IsOtherError()
+        {
+            // F2 が有効点の数を超える再編集は例外を投げず、その他エラーを返す
+            var input = RcSweep(1000, 1e-6, 60);
+            input.DataExtraMethodNo = 0;
+            input.F1Pos = 10;
+            input.F2Pos = 60;
+
+            Assert.False(new CDCR().Calc(input, new DataDcrOutput(), out int extra, out int calc));
+
+            Assert.Equal(CDCR.EXTRA_STAT_OTHER, extra);
+            Assert.Equal(CDCR.CALC_STAT_OTHER, calc);
         }
     }
 }
