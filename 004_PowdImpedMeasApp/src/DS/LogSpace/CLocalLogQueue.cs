@@ -330,6 +330,7 @@ namespace DS.LogSpace
                 LogOutput(1);
             }
             m_LogCollection.Dispose();
+            m_LogCollection = new BlockingCollection<CLogItem>();
 
             m_flagInit = false;
         }
