@@ -265,7 +265,7 @@ namespace PowdImpedMeasApp
             }
             catch (Exception ex)
             {
-                m_wlog.LogErr(ex);
+                m_wlog?.LogErr(ex);
                 SetLastErrCode(E_ERR_COMM.PROG_ERR);
                 return false;
             }
@@ -311,13 +311,13 @@ namespace PowdImpedMeasApp
             }
             catch (TimeoutException ex)
             {
-                m_wlog.LogErr("Send command timeout. (" + data + ", " + ex.Message + ")");
+                m_wlog?.LogErr("Send command timeout. (" + data + ", " + ex.Message + ")");
                 SetLastErrCode(E_ERR_COMM.SEND_TIMEOUT);
                 return false;
             }
             catch (InvalidOperationException ex)
             {
-                m_wlog.LogErr("Send command port close. (" + data + ", " + ex.Message + ")");
+                m_wlog?.LogErr("Send command port close. (" + data + ", " + ex.Message + ")");
                 SetLastErrCode(E_ERR_COMM.SEND_FAILED);
                 return false;
             }
@@ -373,13 +373,13 @@ namespace PowdImpedMeasApp
             }
             catch (TimeoutException ex)
             {
-                m_wlog.LogErr("Query receive command timeout. (" + data + ", " + ex.Message + ")");
+                m_wlog?.LogErr("Query receive command timeout. (" + data + ", " + ex.Message + ")");
                 SetLastErrCode(E_ERR_COMM.RECV_TIMEOUT);
                 return false;
             }
             catch (InvalidOperationException ex)
             {
-                m_wlog.LogErr("Query receive command port close. (" + data + ", " + ex.Message + ")");
+                m_wlog?.LogErr("Query receive command port close. (" + data + ", " + ex.Message + ")");
                 SetLastErrCode(E_ERR_COMM.RECV_FAILED);
                 return false;
             }
