@@ -87,6 +87,7 @@ namespace PowdImpedMeasApp
             if (IsOpen())
             {
                 m_wlog?.LogWrn("Already open this port.(" + connectInfo.PortName + ")");
+                Close();
             }
 
             m_port = new SerialPort();
