@@ -68,6 +68,7 @@ namespace PowdImpedMeasApp
                         }
                         this.m_optInfo.Value = value;
                         this.m_optInfo.Format = fmt;
+                        this.m_optInfo.IsSuccess = true;
                     }
                 }
                 else
