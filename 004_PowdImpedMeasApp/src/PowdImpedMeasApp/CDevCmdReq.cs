@@ -84,6 +84,7 @@ namespace PowdImpedMeasApp
                     m_reqDevInfo = targetDev.RequestSettings();
                     if (m_reqDevInfo == null)
                     {
+                        m_reqDevInfo = new DataReqNull();
                         return false;
                     }
                 }
