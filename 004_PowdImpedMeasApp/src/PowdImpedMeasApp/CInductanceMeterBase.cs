@@ -200,6 +200,7 @@ namespace PowdImpedMeasApp
                 if (!recv.Contains(SEARCH_RES_KEY))
                 {
                     LogErrOnlyNew($"Found device response failed. ({Name}, res:{port.QueryReuslt})");
+                    return false;
                 }
                 return true;
             }
@@ -445,7 +446,11 @@ namespace PowdImpedMeasApp
             var commonValues = measSettings.MeasRefSettings;
 
             // 測定周波数：モード別
-            GetCommandSetFreq(mode.MeasMode, commonValues);
+            var freqCmd = GetCommandSetFreq(mode.MeasMode, commonValues);
+            if (!string.IsNullOrEmpty(freqCmd))
+            {
+                cmds.Add(freqCmd);
+            }
 
             // 測定レベル：AutoMode
             cmd = GetCommandSetLev(commonValues.MeasLevel);
@@ -702,6 +707,10 @@ namespace PowdImpedMeasApp
                             return false;
                         }
                         m_wlog.LogDbg("moni:" + res);
+                    }
+                    else
+                    {
+                        return false;
                     }
 
                     lcrData.TimeStamp = DateTime.Now;
@@ -1066,7 +1075,8 @@ namespace PowdImpedMeasApp
 
                 errCode = calRes;
                 if ((calRes == 1) ||
-                    (calRes == 2))
+                    (calRes == 2) ||
+                    (calRes == 3))
                 {
                     if (this.IsCancelCalibration)
                     {
@@ -1431,7 +1441,7 @@ namespace PowdImpedMeasApp
                 //ver1.2.5.2 不具合対応
                 int index_v = 0;
                 int index_i = 1;
-                if (4 < arry.Length)//値を2つ以上含んでいる場合
+                if (7 < arry.Length)//値を8つ以上含んでいる場合
                 {
                     //パース位置を１個ずらす
                     index_v++;
