@@ -157,6 +157,7 @@ namespace PowdImpedMeasApp
                     return false;
                 }
 
+                this.m_flagTaskLive = true;
                 this.m_taskLogSave.Start();
             }
             catch (Exception Ex)
@@ -220,10 +221,8 @@ namespace PowdImpedMeasApp
         /// <summary>
         ///   ログ出力タスク処理
         /// </summary>
-        private async void ProcTask()
+        private void ProcTask()
         {
-            this.m_flagTaskLive = true;
-
             while (this.m_flagTaskLive)
             {
                 try
@@ -232,7 +231,7 @@ namespace PowdImpedMeasApp
 
                     this.DeleteLog();
 
-                    await Task.Delay(this.m_logSaveInterval);
+                    Thread.Sleep(this.m_logSaveInterval);
                 }
                 catch (Exception Ex)
                 {
