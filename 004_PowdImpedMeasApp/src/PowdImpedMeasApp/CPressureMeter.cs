@@ -648,6 +648,12 @@ namespace PowdImpedMeasApp
 
                 // 取得値を値と単位に分割
                 string[] strs = response.Split(',');
+                if (strs.Length < 2)
+                {
+                    SetLastErrCode(E_ERR_CODE.PRR_PARSE_ERR, E_ERR_CODE.PROG_ERR);
+                    m_wlog.LogErr("Failed parse sensitive registration value.(cmd:" + cmdStr + " (cd:" + LastErrCode + "))");
+                    return false;
+                }
 
                 format = strs[1];
                 if (double.TryParse(CTools.ConvertDecimalSeparator(strs[0],"."), out value) == false)
