@@ -187,6 +187,7 @@ namespace PowdImpedMeasApp {
 
                 if (!output.Contains(SEARCH_RES_KEY)) {
                     LogErrOnlyNew("Found device response failed. (" + Name + ", res:" + port.QueryReuslt + ")");
+                    return false;
                 }
 
                 return true;
