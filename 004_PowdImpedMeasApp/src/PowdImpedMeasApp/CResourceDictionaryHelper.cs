@@ -91,7 +91,7 @@ namespace PowdImpedMeasApp
         /// <param name="isDefault">default値を取得する場合はtrue</param>
         public static string GetValueString(string key, bool isDefault = false)
         {
-            return GetValueObject(key, isDefault).ToString();
+            return GetValueObject(key, isDefault)?.ToString();
         }
         /// <summary>
         /// Applicationのresourcesから、指定したKeyのString型の値を設定する。
@@ -300,6 +300,10 @@ namespace PowdImpedMeasApp
         /// </summary>
         public static void ResetFontScale()
         {
+            if (m_applicationResourcesDefault.MergedDictionaries.Count == 0)
+            {
+                LoadDefaultFontSize();
+            }
             // フォントサイズを変更
             FontScale = 1.0;
             foreach (string key in FONT_KEYS)
