@@ -652,19 +652,22 @@ namespace PowdImpedMeasApp
             bool isDisconnected = false;
             if (CheckDisconnect(dev))
             {
-                string optStr = GetDevOptStr(dev);
-                Disconnect(dev);
-
-                m_wlog.LogWrn("Disconnect device " + dev.Name + ". (" + optStr + ")");
-
-                info.Screen?.Invoke(new CConnScreenInfo()
+                lock (m_lock)
                 {
-                    IsConect = false,
-                });
+                    string optStr = GetDevOptStr(dev);
+                    Disconnect(dev);
 
-                info.IsConnect = false;
-                info.ErrCode = E_ERR_CODE.UNKNOWN;
-                isDisconnected = true;
+                    m_wlog.LogWrn("Disconnect device " + dev.Name + ". (" + optStr + ")");
+
+                    info.Screen?.Invoke(new CConnScreenInfo()
+                    {
+                        IsConect = false,
+                    });
+
+                    info.IsConnect = false;
+                    info.ErrCode = E_ERR_CODE.UNKNOWN;
+                    isDisconnected = true;
+                }
             }
 
             return isDisconnected;
@@ -789,7 +792,7 @@ namespace PowdImpedMeasApp
         private void ReleaseAndDisconnect()
         {
             Task[] tasks = m_disconnTasks.Values.ToArray();
-            Task.WaitAny(tasks);
+            Task.WaitAll(tasks);
             m_disconnTasks.Clear();
 
             // あとはまとめてアンマネージ解放とかすりゃええじゃろ・・・
