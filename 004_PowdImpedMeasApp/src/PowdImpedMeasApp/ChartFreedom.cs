@@ -162,6 +162,12 @@ namespace PowdImpedMeasApp
                             }
                         }
                         break;
+                    case NotifyCollectionChangedAction.Reset:
+                        foreach (string key in this.m_measFileTbl.Keys.ToArray())
+                        {
+                            Delete(key);
+                        }
+                        break;
                     default:
                         break;
                 }
