@@ -116,7 +116,7 @@ namespace PowdImpedMeasApp
             }
 
             string strFilePath = Path.GetDirectoryName(path);
-            if (!Directory.Exists(strFilePath))
+            if (!string.IsNullOrEmpty(strFilePath) && !Directory.Exists(strFilePath))
             {
                 Directory.CreateDirectory(strFilePath);
             }
