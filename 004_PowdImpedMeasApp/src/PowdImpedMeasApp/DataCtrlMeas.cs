@@ -318,7 +318,7 @@ namespace PowdImpedMeasApp
             }
             if (!DispData.IsSet() ||
                 !PressData.IsSet() ||
-                (!LcrData.IsSet() && !ResistData.IsSet()))
+                ((LcrData == null || !LcrData.IsSet()) && (ResistData == null || !ResistData.IsSet())))
             {
                 return false;
             }
