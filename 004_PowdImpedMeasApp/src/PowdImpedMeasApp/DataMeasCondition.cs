@@ -50,6 +50,11 @@ namespace PowdImpedMeasApp
         /// </summary>
         public DataMeasCondition(DataMeasCondition src)
         {
+            MeasRefSettings = new DataMeasRefSetup();
+            MeasModeInfo = new DataMeasModeInfo();
+            MaterialInfo = new DataMaterialInfo();
+            SaveInInfo = new DataSaveIn();
+            MeasSetups = new DataMeasSetup();
             Copy(src);
         }
         #endregion 構築/消滅
