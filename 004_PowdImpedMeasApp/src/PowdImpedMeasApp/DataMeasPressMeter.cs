@@ -50,6 +50,7 @@ namespace PowdImpedMeasApp
         {
             Value = src.Value;
             ValueStr = src.ValueStr;
+            ValueMPa = src.ValueMPa;
             Status = src.Status;
             TimeStamp = src.TimeStamp;
         }
