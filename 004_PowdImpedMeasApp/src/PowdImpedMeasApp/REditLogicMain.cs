@@ -152,9 +152,10 @@ namespace PowdImpedMeasApp
             CalcType = CalcTypes.Contains(loadedType) ? loadedType : CalcTypes[0];
             R = footer.R;
 
-            CreateModel();
+            Model = null;
             Cursors[0].Index = footer.IndexA;
             Cursors[1].Index = footer.IndexB;
+            CreateModel();
             SetCursorValues(Cursors[0]);
             SetCursorValues(Cursors[1]);
             IsCalculated = false;
