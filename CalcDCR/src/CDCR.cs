@@ -118,7 +118,7 @@ namespace CalcDCR
         {
             inData = SortInputData(inData);
 
-            if (inData.DataExtraMethodNo == 1)
+            if (inData.DataExtraMethodNo == (int)E_EXTRACT_METHOD.AUTO)
             {
                 ExtractCore(inData, out extraStatus, out calcStatus);
             }
@@ -517,10 +517,7 @@ namespace CalcDCR
         /// <param name="f2p">入力f2ポイント</param>
         private bool CheckPointDataF2gtF1(ref InPoint f1p, ref InPoint f2p)
         {
-            double tmpF1 = f1p.Freq;
-            double tmpF2 = f2p.Freq;
-
-            RemoveNoisePoint(tmpF1, tmpF2);
+            RemoveNoisePoint(f1p.Freq, f2p.Freq);
 
             if (m_siftDataList.Count < m_thresh_remain)
             {
@@ -545,11 +542,7 @@ namespace CalcDCR
                 return false;
             }
 
-            double f1;
-            double f2;
-            f1 = outF1p.Freq;
-            f2 = outF2p.Freq;
-            if (!CheckPointDataF1gtF2(f1, f2))
+            if (!CheckPointDataF1gtF2(outF1p.Freq, outF2p.Freq))
             {
                 //m_extraStatus設定はF1gtF2Checkで実施済み
                 return false;
@@ -607,7 +600,7 @@ namespace CalcDCR
             int pos = 0;
             for (int i = 0; i < inData.FreqsList.Length; i++)
             {
-                if (IsMeasStatErr(inData.StatList[i]))
+                if (IsValidMeasStat(inData.StatList[i]))
                 { //測定ステータスが有効な点のみ追加
                     m_siftDataList.Add(new InPoint() { Pos = pos++, Freq = inData.FreqsList[i], Rs = inData.RsList[i], X = inData.XList[i], Status = inData.StatList[i] });
                 }
@@ -620,7 +613,7 @@ namespace CalcDCR
 
             return true;
         }
-        private bool IsMeasStatErr(int measStatus)
+        private bool IsValidMeasStat(int measStatus)
         {
             switch (measStatus)
             {
