@@ -164,9 +164,9 @@ namespace WpfCustomControl
         private static bool GetHandlesMouseWheelScrolling(ScrollViewer scrollViewer)
         {
             if (null == scrollViewer) return true;
-            var hMethod = typeof(ScrollViewer).GetProperty("HandlesMouseWheelScrolling", BindingFlags.Instance | BindingFlags.NonPublic);
-            if (null == hMethod) return true;
-            return (bool)hMethod.GetValue(scrollViewer);
+            var property = typeof(ScrollViewer).GetProperty("HandlesMouseWheelScrolling", BindingFlags.Instance | BindingFlags.NonPublic);
+            if (null == property) return true;
+            return (bool)property.GetValue(scrollViewer);
         }
 
         /// <summary>
@@ -177,9 +177,9 @@ namespace WpfCustomControl
         private static void SetHandlesMouseWheelScrolling(ScrollViewer scrollViewer, bool enable)
         {
             if (null == scrollViewer) return;
-            var hMethod = typeof(ScrollViewer).GetProperty("HandlesMouseWheelScrolling", BindingFlags.Instance | BindingFlags.NonPublic);
-            if (null == hMethod) return;
-            hMethod.SetValue(scrollViewer, enable);
+            var property = typeof(ScrollViewer).GetProperty("HandlesMouseWheelScrolling", BindingFlags.Instance | BindingFlags.NonPublic);
+            if (null == property) return;
+            property.SetValue(scrollViewer, enable);
         }
 
         /// <summary>
@@ -957,8 +957,7 @@ namespace WpfCustomControl
         /// <returns>一个值，该值指示的是指定的依赖属性的值是否为默认值</returns>
         private static bool IsDefaultProperty(DependencyObject d, DependencyProperty p)
         {
-            var hValueSource = DependencyPropertyHelper.GetValueSource(d, p);
-            return BaseValueSource.Default == hValueSource.BaseValueSource;
+            return BaseValueSource.Default == DependencyPropertyHelper.GetValueSource(d, p).BaseValueSource;
         }
 
         /// <summary>
