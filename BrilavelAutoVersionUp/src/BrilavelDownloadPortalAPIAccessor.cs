@@ -234,9 +234,9 @@ public class BrilavelDownloadPortalAPIAccessor
                 using var json = JsonDocument.Parse(responseString);
                 var root = json.RootElement;
 
-                if (root.TryGetProperty("size", out var arg))
+                if (root.TryGetProperty("size", out var sizeElement))
                 {
-                    if (!long.TryParse(arg.ToString(), out var size))
+                    if (!long.TryParse(sizeElement.ToString(), out var size))
                     {
                         size = 0;
                     }
