@@ -326,7 +326,7 @@ namespace TaskCtrl
                         m_strLastErrorMsg = $"{m_strTaskName} : PreProc() : {e.Message}";
                         LogWrite(m_strLastErrorMsg);
 
-                        fc(EN_TASK_STATE.PRE_PROC_ABORT, m_strLastErrorMsg);
+                        Abort(EN_TASK_STATE.PRE_PROC_ABORT, m_strLastErrorMsg);
 
                         return;
                     }
@@ -386,7 +386,7 @@ namespace TaskCtrl
                         m_strLastErrorMsg = $"{m_strTaskName} : MainProc() : {e.Message}";
                         LogWrite(m_strLastErrorMsg);
 
-                        fc(EN_TASK_STATE.MAIN_PROC_ABORT, m_strLastErrorMsg);
+                        Abort(EN_TASK_STATE.MAIN_PROC_ABORT, m_strLastErrorMsg);
 
                         return;
                     }
@@ -418,7 +418,7 @@ namespace TaskCtrl
                 m_strLastErrorMsg = $"{m_strTaskName} : PostProc() : {e.Message}";
                 LogWrite(m_strLastErrorMsg);
 
-                fc(EN_TASK_STATE.POST_PROC_ABORT, m_strLastErrorMsg);
+                Abort(EN_TASK_STATE.POST_PROC_ABORT, m_strLastErrorMsg);
 
                 return;
             }
@@ -519,7 +519,7 @@ namespace TaskCtrl
             m_VariableHolder = variableHolder;
         }
 
-        private void fc(EN_TASK_STATE state, string strLog)
+        private void Abort(EN_TASK_STATE state, string strLog)
         {
             TaskState = state;
             m_bTaskKillFlag = true;

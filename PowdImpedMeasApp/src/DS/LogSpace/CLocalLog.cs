@@ -468,8 +468,8 @@ namespace DS.LogSpace
                                 break;
                             }
 
-                            DateTime t2 = File.GetLastWriteTime(strFilePath);   // ファイルの最終更新時刻を取得
-                            if (t2.Date <= dt.Date) // 期限が切れているかどうか
+                            DateTime lastWriteTime = File.GetLastWriteTime(strFilePath);   // ファイルの最終更新時刻を取得
+                            if (lastWriteTime.Date <= dt.Date) // 期限が切れているかどうか
                             {
                                 File.Delete(strFilePath);
                                 log.Append(strFilePath + "," + Environment.NewLine);

@@ -67,12 +67,12 @@ namespace DS.Tools
         /// 小数点が「.」の数値文字列を数値に変換する
         /// </summary>
         /// <param name="value">数値文字列</param>
-        /// <param name="result">変換元の文字列（前後の空白を除く）</param>
+        /// <param name="trimmedValue">変換元の文字列（前後の空白を除く）</param>
         /// <returns>数値（変換できない場合は NaN）</returns>
-        public static double StringPeriodToDouble(string value, out string result)
+        public static double StringPeriodToDouble(string value, out string trimmedValue)
         {
-            result = value.Trim();
-            return double.TryParse(result, NumberStyles.Float, CultureInfo.InvariantCulture, out double number) ? number : double.NaN;
+            trimmedValue = value.Trim();
+            return double.TryParse(trimmedValue, NumberStyles.Float, CultureInfo.InvariantCulture, out double number) ? number : double.NaN;
         }
 
         /// <summary>

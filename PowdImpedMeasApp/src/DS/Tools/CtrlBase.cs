@@ -48,8 +48,7 @@ namespace DS.Tools
         /// <param name="objParams">指示データオブジェクト</param>
         public void SetCtrl(Int32 nCmd, Object objParams, Int32[] nParams, string[] strParams)
         {
-            object[] obj = new object[] { objParams };
-            _SetCtrl(nCmd, obj, nParams, strParams);
+            _SetCtrl(nCmd, new object[] { objParams }, nParams, strParams);
         }
 
         public void SetCtrl(Int32 nCmd, object[] objParams, Int32[] nParams, string[] strParams)
@@ -114,9 +113,9 @@ namespace DS.Tools
 
         public Boolean GetCtrl(Boolean bRemove, out Int32 nCmd, out Int32[] nParams, out string[] strParams)
         {
-            object[] objWindow;
+            object[] objParams;
 
-            return GetCtrl(bRemove, out nCmd, out objWindow, out nParams, out strParams);
+            return GetCtrl(bRemove, out nCmd, out objParams, out nParams, out strParams);
         }
 
         public Boolean GetCtrl(Boolean bRemove, out Int32 nCmd, out object[] objParams, out Int32[] nParams, out string[] strParams)
@@ -187,8 +186,8 @@ namespace DS.Tools
 
         public Boolean GetCtrlCmdNo(Int32 nPurposeCmd, Boolean isEqual, out Int32 nCmd, out Int32[] nParams, out string[] strParams)
         {
-            object[] objWindow;
-            return GetCtrlCmdNo(nPurposeCmd, isEqual, out nCmd, out objWindow, out nParams, out strParams);
+            object[] objParams;
+            return GetCtrlCmdNo(nPurposeCmd, isEqual, out nCmd, out objParams, out nParams, out strParams);
         }
 
         public Boolean GetCtrlCmdNo(Int32 nPurposeCmd, Boolean isEqual, out Int32 nCmd, out object[] objParams, out Int32[] nParams, out string[] strParams)
