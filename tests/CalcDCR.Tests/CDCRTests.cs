@@ -32,8 +32,8 @@ namespace CalcDCR.Tests
 
             Assert.True(dcr.Calc(RcSweep(1000, 1e-6, 60), output, out int extra, out int calc, true));
 
-            Assert.Equal(0, extra);
-            Assert.Equal(0, calc);
+            Assert.Equal(CDCR.EXTRA_STAT_SUCCESS, extra);
+            Assert.Equal(CDCR.CALC_STAT_SUCCESS, calc);
             Assert.Equal(1000, output.DCR, 6);
             Assert.Equal(1.0, output.Beta, 9);
             Assert.True(output.F1 < output.F2);

@@ -24,7 +24,7 @@ namespace PowdImpedMeasApp.Tests
         {
             var normal = new DataMeasCsvDataSweep();
             var over = new DataMeasCsvDataSweep();
-            over.Data.Status = 7;
+            over.Data.Status = (int)E_MEAS_VAL_ERR_LCR.PLUS_OVER;
             var dcOver = new DataMeasCsvDataDc();
             dcOver.Data.Status = (int)E_MEAS_VAL_ERR_RM.OVER_RANGE;
 

@@ -26,7 +26,7 @@ namespace PowdImpedMeasApp.Tests
         public void CalcCommonR_Cont_AveragesRpOfValidRecordsBetweenTheCursors()
         {
             // Rp = (Rs^2 + X^2) / Rs : 100, (無効), 200, 400
-            var data = ContData((100, 0, 0), (200, 0, 7), (100, 100, 0), (400, 0, 0));
+            var data = ContData((100, 0, 0), (200, 0, (int)E_MEAS_VAL_ERR_LCR.PLUS_OVER), (100, 100, 0), (400, 0, 0));
 
             Assert.True(REditLogic.CalcCommonR(data, E_MEAS_MODE.AC_CONT, 0, 2, E_REDIT_COMMON_CALC_TYPE.AVERAGE, out double average));
             Assert.Equal(150, average, 9);
