@@ -721,108 +721,108 @@ namespace PowdImpedMeasApp
             calcData.Average.FittingStatus2 = calcData.Items[0].FittingStatus2;
 
             //--- 平均値を計算する
-            List<DataPowderParamItem> calcItemsNoProd = calcData.Items.GetRange(startIndex, (endIndex - startIndex + 1));
+            List<DataPowderParamItem> itemsInRange = calcData.Items.GetRange(startIndex, (endIndex - startIndex + 1));
 
             //--- 荷重(KN)
-            var averageItems = calcItemsNoProd.Where(item => !double.IsNaN(item.LoadKN) && !double.IsInfinity(item.LoadKN));
+            var averageItems = itemsInRange.Where(item => !double.IsNaN(item.LoadKN) && !double.IsInfinity(item.LoadKN));
             if (averageItems.Any())
             {
                 calcData.Average.LoadKN = averageItems.Average(item => item.LoadKN);
             }
 
             //--- 圧力(MPa)
-            averageItems = calcItemsNoProd.Where(item => !double.IsNaN(item.PressureMPa) && !double.IsInfinity(item.PressureMPa));
+            averageItems = itemsInRange.Where(item => !double.IsNaN(item.PressureMPa) && !double.IsInfinity(item.PressureMPa));
             if (averageItems.Any())
             {
                 calcData.Average.PressureMPa = averageItems.Average(item => item.PressureMPa);
             }
 
             //--- 厚さ(mm)
-            averageItems = calcItemsNoProd.Where(item => !double.IsNaN(item.ThicknessMM) && !double.IsInfinity(item.ThicknessMM));
+            averageItems = itemsInRange.Where(item => !double.IsNaN(item.ThicknessMM) && !double.IsInfinity(item.ThicknessMM));
             if (averageItems.Any())
             {
                 calcData.Average.ThicknessMM = averageItems.Average(item => item.ThicknessMM);
             }
 
             //--- 温度(摂氏)
-            averageItems = calcItemsNoProd.Where(item => !double.IsNaN(item.TemperatureDeg) && !double.IsInfinity(item.TemperatureDeg));
+            averageItems = itemsInRange.Where(item => !double.IsNaN(item.TemperatureDeg) && !double.IsInfinity(item.TemperatureDeg));
             if (averageItems.Any())
             {
                 calcData.Average.TemperatureDeg = averageItems.Average(item => item.TemperatureDeg);
             }
 
             //--- 温度(ケルビン)
-            averageItems = calcItemsNoProd.Where(item => !double.IsNaN(item.TemperatureKelvin) && !double.IsInfinity(item.TemperatureKelvin));
+            averageItems = itemsInRange.Where(item => !double.IsNaN(item.TemperatureKelvin) && !double.IsInfinity(item.TemperatureKelvin));
             if (averageItems.Any())
             {
                 calcData.Average.TemperatureKelvin = averageItems.Average(item => item.TemperatureKelvin);
             }
 
             //--- 嵩密度
-            averageItems = calcItemsNoProd.Where(item => !double.IsNaN(item.BulkDensityGCm3) && !double.IsInfinity(item.BulkDensityGCm3));
+            averageItems = itemsInRange.Where(item => !double.IsNaN(item.BulkDensityGCm3) && !double.IsInfinity(item.BulkDensityGCm3));
             if (averageItems.Any())
             {
                 calcData.Average.BulkDensityGCm3 = averageItems.Average(item => item.BulkDensityGCm3);
             }
 
             //--- 充填率
-            averageItems = calcItemsNoProd.Where(item => !double.IsNaN(item.FillRatePct) && !double.IsInfinity(item.FillRatePct));
+            averageItems = itemsInRange.Where(item => !double.IsNaN(item.FillRatePct) && !double.IsInfinity(item.FillRatePct));
             if (averageItems.Any())
             {
                 calcData.Average.FillRatePct = averageItems.Average(item => item.FillRatePct);
             }
 
             //--- 空隙率
-            averageItems = calcItemsNoProd.Where(item => !double.IsNaN(item.VoidRationPct) && !double.IsInfinity(item.VoidRationPct));
+            averageItems = itemsInRange.Where(item => !double.IsNaN(item.VoidRationPct) && !double.IsInfinity(item.VoidRationPct));
             if (averageItems.Any())
             {
                 calcData.Average.VoidRationPct = averageItems.Average(item => item.VoidRationPct);
             }
 
             //--- Rs / Rdc
-            averageItems = calcItemsNoProd.Where(item => !double.IsNaN(item.RsRdcOhm) && !double.IsInfinity(item.RsRdcOhm));
+            averageItems = itemsInRange.Where(item => !double.IsNaN(item.RsRdcOhm) && !double.IsInfinity(item.RsRdcOhm));
             if (averageItems.Any())
             {
                 calcData.Average.RsRdcOhm = averageItems.Average(item => item.RsRdcOhm);
             }
 
             //--- 体積抵抗率
-            averageItems = calcItemsNoProd.Where(item => !double.IsNaN(item.VolumeResistivity) && !double.IsInfinity(item.VolumeResistivity));
+            averageItems = itemsInRange.Where(item => !double.IsNaN(item.VolumeResistivity) && !double.IsInfinity(item.VolumeResistivity));
             if (averageItems.Any())
             {
                 calcData.Average.VolumeResistivity = averageItems.Average(item => item.VolumeResistivity);
             }
 
             //--- 導電率
-            averageItems = calcItemsNoProd.Where(item => !double.IsNaN(item.Conductivity) && !double.IsInfinity(item.Conductivity));
+            averageItems = itemsInRange.Where(item => !double.IsNaN(item.Conductivity) && !double.IsInfinity(item.Conductivity));
             if (averageItems.Any())
             {
                 calcData.Average.Conductivity = averageItems.Average(item => item.Conductivity);
             }
 
             //--- イオン伝導率
-            averageItems = calcItemsNoProd.Where(item => !double.IsNaN(item.IonConductivity) && !double.IsInfinity(item.IonConductivity));
+            averageItems = itemsInRange.Where(item => !double.IsNaN(item.IonConductivity) && !double.IsInfinity(item.IonConductivity));
             if (averageItems.Any())
             {
                 calcData.Average.IonConductivity = averageItems.Average(item => item.IonConductivity);
             }
 
             //--- 比誘電率
-            averageItems = calcItemsNoProd.Where(item => !double.IsNaN(item.RelativeDielectricConstant) && !double.IsInfinity(item.RelativeDielectricConstant));
+            averageItems = itemsInRange.Where(item => !double.IsNaN(item.RelativeDielectricConstant) && !double.IsInfinity(item.RelativeDielectricConstant));
             if (averageItems.Any())
             {
                 calcData.Average.RelativeDielectricConstant = averageItems.Average(item => item.RelativeDielectricConstant);
             }
 
             //--- 静電容量
-            averageItems = calcItemsNoProd.Where(item => !double.IsNaN(item.CapacitanceF) && !double.IsInfinity(item.CapacitanceF));
+            averageItems = itemsInRange.Where(item => !double.IsNaN(item.CapacitanceF) && !double.IsInfinity(item.CapacitanceF));
             if (averageItems.Any())
             {
                 calcData.Average.CapacitanceF = averageItems.Average(item => item.CapacitanceF);
             }
 
             //--- 誘電率
-            averageItems = calcItemsNoProd.Where(item => !double.IsNaN(item.DielectricConstantFM) && !double.IsInfinity(item.DielectricConstantFM));
+            averageItems = itemsInRange.Where(item => !double.IsNaN(item.DielectricConstantFM) && !double.IsInfinity(item.DielectricConstantFM));
             if (averageItems.Any())
             {
                 calcData.Average.DielectricConstantFM = averageItems.Average(item => item.DielectricConstantFM);
@@ -1084,8 +1084,8 @@ namespace PowdImpedMeasApp
             if (!Enum.IsDefined(typeof(E_MEAS_VAL_ERR_LCR), (int)measStatus))
             { return double.NaN; }
 
-            E_MEAS_VAL_ERR_LCR measStatusE_MEAS_VAL_ERR_LCR = (E_MEAS_VAL_ERR_LCR)measStatus;
-            if (CDevStatMgr.GetStatus(measStatusE_MEAS_VAL_ERR_LCR) != E_STATUS.SUCCESS)
+            E_MEAS_VAL_ERR_LCR lcrStatus = (E_MEAS_VAL_ERR_LCR)measStatus;
+            if (CDevStatMgr.GetStatus(lcrStatus) != E_STATUS.SUCCESS)
             { return double.NaN; }
 
             return 1 / ((-2) * Math.PI * FreqHz * XOhm);
@@ -1127,8 +1127,8 @@ namespace PowdImpedMeasApp
             if (!Enum.IsDefined(typeof(E_MEAS_VAL_ERR_LCR), (int)measStatus))
             { return double.NaN; }
 
-            E_MEAS_VAL_ERR_LCR measStatusE_MEAS_VAL_ERR_LCR = (E_MEAS_VAL_ERR_LCR)measStatus;
-            if (CDevStatMgr.GetStatus(measStatusE_MEAS_VAL_ERR_LCR) != E_STATUS.SUCCESS)
+            E_MEAS_VAL_ERR_LCR lcrStatus = (E_MEAS_VAL_ERR_LCR)measStatus;
+            if (CDevStatMgr.GetStatus(lcrStatus) != E_STATUS.SUCCESS)
             { return double.NaN; }
 
             return GetRp(RsOhm, XOhm);
@@ -1143,8 +1143,8 @@ namespace PowdImpedMeasApp
             if (!Enum.IsDefined(typeof(E_MEAS_VAL_ERR_LCR), (int)measStatus))
             { return double.NaN; }
 
-            E_MEAS_VAL_ERR_LCR measStatusE_MEAS_VAL_ERR_LCR = (E_MEAS_VAL_ERR_LCR)measStatus;
-            if (CDevStatMgr.GetStatus(measStatusE_MEAS_VAL_ERR_LCR) != E_STATUS.SUCCESS)
+            E_MEAS_VAL_ERR_LCR lcrStatus = (E_MEAS_VAL_ERR_LCR)measStatus;
+            if (CDevStatMgr.GetStatus(lcrStatus) != E_STATUS.SUCCESS)
             { return double.NaN; }
 
             return (-1) / ((2 * Math.PI) * FreqHz) * XOhm / (Math.Pow(RsOhm, 2) + Math.Pow(XOhm, 2));
