@@ -218,10 +218,10 @@ namespace PowdImpedMeasApp
                 double RDi = (double)diameterMM / 2;
 
                 // 内径断面積(mm^2)
-                double area_mm2 = ((double)RDi * (double)RDi) * Math.PI;// = r^2 * π
+                double area_mm2 = (RDi * RDi) * Math.PI;// = r^2 * π
 
                 // 内径断面積(cm^2)
-                double area_cm2 = ((double)RDi / 10 * ((double)RDi / 10)) * Math.PI;
+                double area_cm2 = (RDi / 10 * (RDi / 10)) * Math.PI;
                 p.AreaSizeCM2 = area_cm2;
 
                 //--- 載荷圧力(MPa) = 載荷重(N) / 内径断面積(mm^2)
@@ -356,10 +356,10 @@ namespace PowdImpedMeasApp
                 double RDi = (double)diameterMM / 2;
 
                 // 内径断面積(mm^2)
-                double area_mm2 = ((double)RDi * (double)RDi) * Math.PI;// = r^2 * π
+                double area_mm2 = (RDi * RDi) * Math.PI;// = r^2 * π
 
                 // 内径断面積(cm^2)
-                double area_cm2 = ((double)RDi / 10 * ((double)RDi / 10)) * Math.PI;
+                double area_cm2 = (RDi / 10 * (RDi / 10)) * Math.PI;
                 p.AreaSizeCM2 = area_cm2;
 
                 //--- 載荷圧力(MPa) = 試料荷重(N) / 内径断面積(mm^2)
@@ -487,10 +487,10 @@ namespace PowdImpedMeasApp
                 double RDi = (double)diameterMM / 2;
 
                 // 内径断面積(mm^2)
-                double area_mm2 = ((double)RDi * (double)RDi) * Math.PI;// = r^2 * π
+                double area_mm2 = (RDi * RDi) * Math.PI;// = r^2 * π
 
                 // 内径断面積(cm^2)
-                double area_cm2 = ((double)RDi / 10 * ((double)RDi / 10)) * Math.PI;
+                double area_cm2 = (RDi / 10 * (RDi / 10)) * Math.PI;
                 p.AreaSizeCM2 = area_cm2;
 
                 //--- 載荷圧力(MPa) = 試料荷重(N) / 内径断面積(mm^2)
@@ -1081,7 +1081,7 @@ namespace PowdImpedMeasApp
             if (!m_validTbl[E_POWDER_PARAM.RELATIVE_DIELECTRIC_CONSTANT])
             { return double.NaN; }
 
-            if (!Enum.IsDefined(typeof(E_MEAS_VAL_ERR_LCR), (int)measStatus))
+            if (!Enum.IsDefined(typeof(E_MEAS_VAL_ERR_LCR), measStatus))
             { return double.NaN; }
 
             E_MEAS_VAL_ERR_LCR lcrStatus = (E_MEAS_VAL_ERR_LCR)measStatus;
@@ -1124,7 +1124,7 @@ namespace PowdImpedMeasApp
             if (!m_validTbl[E_POWDER_PARAM.RP])
             { return double.NaN; }
             
-            if (!Enum.IsDefined(typeof(E_MEAS_VAL_ERR_LCR), (int)measStatus))
+            if (!Enum.IsDefined(typeof(E_MEAS_VAL_ERR_LCR), measStatus))
             { return double.NaN; }
 
             E_MEAS_VAL_ERR_LCR lcrStatus = (E_MEAS_VAL_ERR_LCR)measStatus;
@@ -1140,7 +1140,7 @@ namespace PowdImpedMeasApp
             if (!m_validTbl[E_POWDER_PARAM.CP])
             { return double.NaN; }
             
-            if (!Enum.IsDefined(typeof(E_MEAS_VAL_ERR_LCR), (int)measStatus))
+            if (!Enum.IsDefined(typeof(E_MEAS_VAL_ERR_LCR), measStatus))
             { return double.NaN; }
 
             E_MEAS_VAL_ERR_LCR lcrStatus = (E_MEAS_VAL_ERR_LCR)measStatus;
