@@ -521,7 +521,7 @@ namespace PowdImpedMeasApp
                 p.VoidRationPct = CalcVoidRationPct(p.FillRatePct);
 
                 //--- 直流抵抗(Rdc)
-                if (rec.Data.Status == 0)
+                if (rec.Data.Status == (int)E_MEAS_VAL_ERR_RM.NORMAL)
                 {
                     p.RsRdcOhm = rec.Data.Rdc.D;
                 }
@@ -903,7 +903,7 @@ namespace PowdImpedMeasApp
                 //--- 体積抵抗率(Ω･cm) = R × 内径断面積(cm^2) / 厚さ(cm)
                 //導電率(S/cm) = 厚さ(cm) / R / 内径断面積(cm^2)
                 //イオン伝導率(S/cm) = 厚さ(cm) / R / 内径断面積(cm^2)
-                isValid = (measData.Footer.Common.R == -2000d) ? false : true;
+                isValid = (measData.Footer.Common.R == CDCRWrapper.GetDcrDefaultValue()) ? false : true;
                 SetDicTbl(validTbl, E_POWDER_PARAM.CONDUCTIVITY, isValid);
                 SetDicTbl(validTbl, E_POWDER_PARAM.ION_CONDUCTIVITY, isValid);
                 SetDicTbl(validTbl, E_POWDER_PARAM.VOLUME_RESISTIVITY, isValid);
