@@ -48,7 +48,7 @@ namespace PowdImpedMeasApp
         private int m_repeatNum = 20;
 
         /// <summary>設定電圧低下量</summary>
-        private double m_cvInc = 0.01;
+        private double m_cvDecrement = 0.01;
 
         /// <summary>閾値</summary>
         private double m_moniVThresh = 80.0;
@@ -116,7 +116,7 @@ namespace PowdImpedMeasApp
                 this.m_setVCmd = new CDevCmdSetCV(logger, devLcr, "Set Volt " + devLcr.Name);
 
                 this.m_repeatNum = App.ManagerData.MeasSetup.MeasLevel.AutoCvRetryCount.Value;
-                this.m_cvInc = App.ManagerData.MeasSetup.MeasLevel.AutoCvDecrementValueOfVoltage.Value;
+                this.m_cvDecrement = App.ManagerData.MeasSetup.MeasLevel.AutoCvDecrementValueOfVoltage.Value;
                 this.m_moniVThresh = App.ManagerData.MeasSetup.MeasLevel.AutoCvJudgmentThreshold.Value;
 
             }
@@ -271,7 +271,7 @@ namespace PowdImpedMeasApp
                 {
                     //印加電圧を設定電圧低下量分減らす
                     m_wlog.LogTrc(string.Format("Monitor voltage is abnormal on AutoCV.(set:{0}V, mon:{1}V)", m_volt, devOut.MeasData.LcrData.Moni.Vmoni));
-                    m_volt = Math.Round(m_volt - m_cvInc, 2);
+                    m_volt = Math.Round(m_volt - m_cvDecrement, 2);
                     return false;
                 }
 

@@ -29,7 +29,7 @@ namespace PowdImpedMeasApp {
         UpdateWindow m_updateWindow;
         CAppIni m_appIni;
 
-        string m_assemblyProduct = "";
+        string m_assemblyVersion = "";
 
         #region protected
         private CAutoUpdate(){}
@@ -50,7 +50,7 @@ namespace PowdImpedMeasApp {
             {
                 m_wlog = new CLocalLogWrapper(LOG_MOD_NAME, new E_LOG_ID[] { E_LOG_ID.APP });
 
-                m_assemblyProduct = CAssemblyPropertyInfo.AssemblyVersion;
+                m_assemblyVersion = CAssemblyPropertyInfo.AssemblyVersion;
                 m_appIni = App.AppIni;
 
                 FileVersionRemote = m_appIni.AutoUpdate_VersionFileNameRemote;
@@ -86,7 +86,7 @@ namespace PowdImpedMeasApp {
             //最新バージョンと比較し新しいバージョンがあるか確認
             if (!CheckLatestVersion())
             {
-                string strNowMinVer = GetVersionString(m_assemblyProduct);
+                string strNowMinVer = GetVersionString(m_assemblyVersion);
                 if (dispInfoMsg)
                 {
                     CMessageBox.ShowInfoMessage("MSG060-002", strNowMinVer);
@@ -198,7 +198,7 @@ namespace PowdImpedMeasApp {
                     return false;
                 }
 
-                if (CompareVersion(m_assemblyProduct, m_latestVerSetup.LatestVersion) == COMP_VER.OLD)
+                if (CompareVersion(m_assemblyVersion, m_latestVerSetup.LatestVersion) == COMP_VER.OLD)
                 {
                     bRet = true;
                 }
