@@ -236,8 +236,7 @@ namespace PowdImpedMeasApp {
 
         private string GetVersionString(string ver_str)
         {
-            string str_format = string.Format("V{0}", GetVersionFormatting(ver_str));
-            return str_format;
+            return string.Format("V{0}", GetVersionFormatting(ver_str));
         }
 
         private static string GetVersionFormatting(string str_assembly_version)
@@ -355,7 +354,7 @@ namespace PowdImpedMeasApp {
                 m_webclient.DownloadFileCompleted += SetupDownload_Completed;
                 m_updateWindow.SetWebClient(m_webclient);
 
-                m_updateWindow.Owner = (Window)App.TopWindow;
+                m_updateWindow.Owner = App.TopWindow;
                 m_webclient.DownloadFileAsync(uri, strTmpFull);
 
                 m_updateWindow.ShowDialog();
