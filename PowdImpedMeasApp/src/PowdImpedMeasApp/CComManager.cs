@@ -144,17 +144,17 @@ namespace PowdImpedMeasApp
         /// <param name="logger">logger</param>
         public CComManager(DS.LogSpace.ILocalLog logger)
         {
-            string funcName = GetType().Name;
+            string className = GetType().Name;
             try
             {
                 m_appIni = App.AppIni;
                 m_comList.Clear();
-                m_wlog = new CLocalLogWrapper(funcName, new E_LOG_ID[] { E_LOG_ID.APP });
+                m_wlog = new CLocalLogWrapper(className, new E_LOG_ID[] { E_LOG_ID.APP });
                 m_bExecSearchComs = true;
             }
             catch (Exception ex)
             {
-                logger.Err(funcName, ex);
+                logger.Err(className, ex);
                 throw;
             }
             SetDeviceChangeEventHandler();
@@ -395,7 +395,7 @@ namespace PowdImpedMeasApp
         /// Framework標準のシリアルポートを取得。
         /// </summary>
         /// <returns></returns>
-        private static string[] AddFrameworkSerialPorts()
+        private static string[] GetFrameworkSerialPorts()
         {
             return SerialPort.GetPortNames();
         }

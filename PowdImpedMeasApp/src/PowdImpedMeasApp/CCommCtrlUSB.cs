@@ -80,16 +80,16 @@ namespace PowdImpedMeasApp
                 throw new ArgumentNullException("logger is NULL.");
             }
 
-            string funcName = GetType().Name;
+            string className = GetType().Name;
             try
             {
-                m_wlog = new CLocalLogWrapper(funcName, new E_LOG_ID[] { E_LOG_ID.APP });
+                m_wlog = new CLocalLogWrapper(className, new E_LOG_ID[] { E_LOG_ID.APP });
                 m_commLib = new CCommSerialPort(logger);
                 ClearLastErrCode();
             }
             catch (Exception ex)
             {
-                logger.Err(funcName, ex);
+                logger.Err(className, ex);
                 throw;
             }
         }

@@ -219,7 +219,7 @@ namespace PowdImpedMeasApp
         /// </summary>
         private int EnumComPorts(Dictionary<string, string> tbl, CCommSerialPortSearchCondition condition)
         {
-            var currPort = AddFrameworkSerialPorts();
+            var currPort = GetFrameworkSerialPorts();
 
             if (!m_currPorts.SequenceEqual(currPort))
             {
@@ -300,7 +300,7 @@ namespace PowdImpedMeasApp
             }
         }
 
-        private static string[] AddFrameworkSerialPorts()
+        private static string[] GetFrameworkSerialPorts()
         {
             var ports = SerialPort.GetPortNames();
 
