@@ -84,10 +84,9 @@ namespace PowdImpedMeasApp
 
             public override string ToString()
             {
-                String str = "Id" + String.Format(":{0},", Id)
+                return "Id" + String.Format(":{0},", Id)
                             + "Name:" + Name + ","
                             + "EasyDevType" + String.Format(":{0}", EasyDevType);
-                return str;
             }
 
             public void Copy(CComInfo src)

@@ -78,7 +78,7 @@ namespace PowdImpedMeasApp
         /// <returns></returns>
         public bool Open(CSerialSettings connectInfo)
         {
-            var settings = connectInfo as CSerialSettings;
+            var settings = connectInfo;
             if (settings == null)
             {
                 throw new ArgumentException("connectInfo is not set.");
@@ -302,9 +302,7 @@ namespace PowdImpedMeasApp
 
         private static string[] GetFrameworkSerialPorts()
         {
-            var ports = SerialPort.GetPortNames();
-
-            return ports;
+            return SerialPort.GetPortNames();
         }
 
         /// <summary>
