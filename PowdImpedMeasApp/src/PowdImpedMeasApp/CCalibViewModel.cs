@@ -779,8 +779,8 @@ namespace PowdImpedMeasApp
 
             E_DEVTYP_NO devNo = E_DEVTYP_NO.DNO_PRESS_MET;
             var param = new CInductanceMeterBase.DataCalibraton() { CalibType = E_CALIB_TYPE.LOAD_CELL };
-            var infoList = new CDevCommandInfo();
-            var cmd = m_ctrlCalib.CreateCalibCmd(devNo, param, infoList) as CDevCmdCalib;
+            var commandInfo = new CDevCommandInfo();
+            var cmd = m_ctrlCalib.CreateCalibCmd(devNo, param, commandInfo) as CDevCmdCalib;
 
             bool isSuccess = ExecCalibration(cmd);
             if (isSuccess)
@@ -818,8 +818,8 @@ namespace PowdImpedMeasApp
 
             E_DEVTYP_NO devNo = E_DEVTYP_NO.DNO_DISP_MET;
             var param = new CInductanceMeterBase.DataCalibraton() { CalibType = E_CALIB_TYPE.THICKNESS_LIGHT };
-            var infoList = new CDevCommandInfo(); 
-            var cmd = m_ctrlCalib.CreateCalibCmd(devNo, param, infoList) as CDevCmdCalib;
+            var commandInfo = new CDevCommandInfo(); 
+            var cmd = m_ctrlCalib.CreateCalibCmd(devNo, param, commandInfo) as CDevCmdCalib;
 
             bool isSuccess = ExecCalibration(cmd);
             if (isSuccess)
@@ -902,8 +902,8 @@ namespace PowdImpedMeasApp
 
             E_DEVTYP_NO devNo = E_DEVTYP_NO.DNO_LCR_MET;
             var param = new CInductanceMeterBase.DataCalibraton() { CalibType = E_CALIB_TYPE.LCR_SHORT };
-            var infoList = new CDevCommandInfo();
-            var cmd = m_ctrlCalib.CreateCalibCmd(devNo, param, infoList) as CDevCmdCalib;
+            var commandInfo = new CDevCommandInfo();
+            var cmd = m_ctrlCalib.CreateCalibCmd(devNo, param, commandInfo) as CDevCmdCalib;
 
             bool isSuccess = ExecCalibration(cmd);
             if (isSuccess)
@@ -941,8 +941,8 @@ namespace PowdImpedMeasApp
 
             E_DEVTYP_NO devNo = E_DEVTYP_NO.DNO_LCR_MET;
             var param = new CInductanceMeterBase.DataCalibraton() { CalibType = E_CALIB_TYPE.LCR_OPEN };
-            var infoList = new CDevCommandInfo();
-            var cmd = m_ctrlCalib.CreateCalibCmd(devNo, param, infoList) as CDevCmdCalib;
+            var commandInfo = new CDevCommandInfo();
+            var cmd = m_ctrlCalib.CreateCalibCmd(devNo, param, commandInfo) as CDevCmdCalib;
             double correctDispMeterValue = MeasDispCorrectData;
 
             bool isSuccess = ExecCalibration(cmd);
@@ -982,8 +982,8 @@ namespace PowdImpedMeasApp
 
             E_DEVTYP_NO devNo = E_DEVTYP_NO.DNO_RES_MET;
             var param = new CInductanceMeterBase.DataCalibraton() { CalibType = E_CALIB_TYPE.RM };
-            var infoList = new CDevCommandInfo();
-            var cmd = m_ctrlCalib.CreateCalibCmd(devNo, param, infoList) as CDevCmdCalib;
+            var commandInfo = new CDevCommandInfo();
+            var cmd = m_ctrlCalib.CreateCalibCmd(devNo, param, commandInfo) as CDevCmdCalib;
 
             bool isSuccess = ExecCalibration(cmd);
             if (isSuccess)
