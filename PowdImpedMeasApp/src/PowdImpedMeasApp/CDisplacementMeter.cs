@@ -658,9 +658,9 @@ namespace PowdImpedMeasApp
             eValErr = E_MEAS_VAL_ERR_DM.OTHER_ERR;
 
             // "SR,00,002,+EEE.EEEE"
-            string[] wk = response.Split(',');
+            string[] fields = response.Split(',');
 
-            if (wk.Length < 4)
+            if (fields.Length < 4)
             {
                 eValErr = E_MEAS_VAL_ERR_DM.OTHER_ERR;
                 return false;
@@ -668,28 +668,28 @@ namespace PowdImpedMeasApp
 
             // +EEE.EEEEはエラーの場合もあるため。
             // 戻り値に反映する文字列に変換しておく
-            string wkStr = wk[3];
-            wkStr = wkStr.Replace(" ", "");
-            strRaw = wkStr;
+            string valueStr = fields[3];
+            valueStr = valueStr.Replace(" ", "");
+            strRaw = valueStr;
 
             // 変位計の測定値異常判定
-            if (m_measValErrTbl.ContainsKey(wkStr))
+            if (m_measValErrTbl.ContainsKey(valueStr))
             {
                 // ToDouble()が薄いのでTryParse()
-                if (double.TryParse(wkStr, out double measValue))
+                if (double.TryParse(valueStr, out double measValue))
                 {
                     value = measValue;
                 }
 
                 // 異常値判定結果も格納する
-                eValErr = m_measValErrTbl[wkStr];
+                eValErr = m_measValErrTbl[valueStr];
 
                 return true;
             }
 
             //　Val値変換（デリミタを「.」に変更する※10進数のみ変更いたします。）
             
-            var perValue = DS.Tools.CTools.ConvertDecimalSeparator(wkStr, ".");
+            var perValue = DS.Tools.CTools.ConvertDecimalSeparator(valueStr, ".");
 
             //数値型でのValueに編集処理
             if (!double.TryParse(perValue, out value))
@@ -753,20 +753,20 @@ namespace PowdImpedMeasApp
         private string ParseError(string response)
         {
             // ER,SW,67
-            string[] wk = response.Split(',');
+            string[] fields = response.Split(',');
 
-            if (wk.Length < 3)
+            if (fields.Length < 3)
             {
                 return "";
             }
 
             // ER:エラー応答 
-            if ("ER" != wk[0].Trim())
+            if ("ER" != fields[0].Trim())
             {
                 return "";
             }
 
-            return wk[2].Trim();
+            return fields[2].Trim();
         }
 
         /// <summary>
