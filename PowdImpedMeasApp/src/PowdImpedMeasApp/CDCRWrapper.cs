@@ -326,10 +326,10 @@ namespace PowdImpedMeasApp
         /// <summary>
         /// DCR計算の内容をdumpする
         /// </summary>
-        /// <param name="title"></param>
+        /// <param name="measCsvFilePath"></param>
         /// <param name="resultData"></param>
         /// <returns></returns>
-        public bool DumpCalcDcr(string title, DataCalcDcrResult resultData)
+        public bool DumpCalcDcr(string measCsvFilePath, DataCalcDcrResult resultData)
         {
             try
             {
@@ -343,7 +343,7 @@ namespace PowdImpedMeasApp
                 string dumpFileName = Path.Combine(path, fileName);
 
                 if (!File.Exists(dumpFileName) && !WriteDumpClacDcrHeader(dumpFileName)) { return false; }
-                if (!WriteDumpCalcDcrRecord(dumpFileName, title, now, resultData)) { return false; }
+                if (!WriteDumpCalcDcrRecord(dumpFileName, measCsvFilePath, now, resultData)) { return false; }
 
                 return true;
             }
