@@ -271,8 +271,7 @@ namespace PowdImpedMeasApp
         {
             double rad = m_settings.Electrode.Diameter / 2.0;
             double sectional = rad * rad * Math.PI;
-            double ret = DS.Tools.CTools.ConvertNewtonToPascal(newtonN, sectional);
-            return ret;
+            return DS.Tools.CTools.ConvertNewtonToPascal(newtonN, sectional);
         }
 
         public DataDevInfo GetConnectLcrDevInfo()
@@ -424,8 +423,7 @@ namespace PowdImpedMeasApp
             {
                 return null;
             }
-            IDevBase dev=m_devTbl[devNo];
-            return CreateSetParamCmd(dev, condition, actMeas);
+            return CreateSetParamCmd(m_devTbl[devNo], condition, actMeas);
         }
         private IDevCmd CreateSetParamCmd(IDevBase dev, DataMeasCondition condition, Action<IDataDevOutput> actMeas)
         {
@@ -440,8 +438,7 @@ namespace PowdImpedMeasApp
             {
                 return null;
             }
-            IDevBase dev = m_devTbl[devNo];
-            return CreateMeasCmd(dev, actMeas);
+            return CreateMeasCmd(m_devTbl[devNo], actMeas);
         }
 
         private IDevCmd CreateMeasCmd(IDevBase dev, Action<IDataDevOutput> actMeas)
@@ -457,8 +454,7 @@ namespace PowdImpedMeasApp
             {
                 return null;
             }
-            IDevBase dev = m_devTbl[devNo];
-            return CreateReqCmd(dev, actMeas);
+            return CreateReqCmd(m_devTbl[devNo], actMeas);
         }
 
         private IDevCmd CreateReqCmd(IDevBase dev, Action<IDataDevOutput> actMeas)

@@ -69,8 +69,7 @@ namespace PowdImpedMeasApp
                 CInductanceMeterBase targetDev = m_dev as CInductanceMeterBase;
                 if (targetDev == null)
                 {
-                    string name = this.GetName();
-                    m_wlog.LogErr("Not set LCR meter device in command.(" + name + ")");
+                    m_wlog.LogErr("Not set LCR meter device in command.(" + this.GetName() + ")");
                     this.SetErr(E_DEV_CMD_ERR.ERR_INTERNAL);
                     return false;
                 }

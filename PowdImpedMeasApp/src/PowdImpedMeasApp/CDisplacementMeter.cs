@@ -187,12 +187,10 @@ namespace PowdImpedMeasApp
                 if (JudgeDisplacementMeterPort(m_serialSettings, out needRetry, out errNo) == true)
                 {
                     // 機器情報をワークに格納する
-                    DataDevInfo sdinfo = new DataDevInfo
+                    return new DataDevInfo
                     {
                         Port = port
                     };
-
-                    return sdinfo;
                 }
 
                 if (needRetry == false)
