@@ -309,7 +309,7 @@ namespace PowdImpedMeasApp
                     TickStyle = DEF_AXIS_TICKSTYLE,
                     MajorGridlineStyle = DEF_AXIS_MJR_GRID_LINE_STYLE,
                     MinorGridlineStyle = DEF_AXIS_MNR_GRID_LINE_STYLE,
-                    FontSize = 9,
+                    FontSize = DEF_AXIS_FONT_SIZE,
                     TextColor = OxyColor.Parse(DEF_AXIS_TEXT_COLOR),
                     FontWeight = DEF_AXIS_FONT_WEIGHTS,
                     AxislineColor = OxyColor.Parse(DEF_AXIS_BOARDER_COLOR),
