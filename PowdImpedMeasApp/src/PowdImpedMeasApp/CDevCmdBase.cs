@@ -188,7 +188,7 @@ namespace PowdImpedMeasApp
                 {
                     return false;
                 }
-                if (this.ErrList.Where<DataErr>(item => item.ErrDev != 2)
+                if (this.ErrList.Where<DataErr>(item => item.ErrDev != (int)CDevBase.E_ERR_CODE0.RECV_STOP)
                     .Any())
                 {
                     return false;

@@ -140,7 +140,7 @@ namespace PowdImpedMeasApp
 
                     if (!m_param.Adapter.Measure(m_param.Result))
                     {
-                        if (m_dev.LastErrCode == 2)
+                        if (m_dev.LastErrCode == (int)CDevBase.E_ERR_CODE0.RECV_STOP)
                         {
                             m_wlog.LogWrn($"Stop receive measure. (dev:{m_dev.Name}, dtl:{m_dev.LastErrCode})");
                             isStop = true;
