@@ -78,7 +78,7 @@ namespace PowdImpedMeasApp
         /// <returns></returns>
         public bool Open(CSerialSettings connectInfo)
         {
-            var settings = connectInfo as CSerialSettings;
+            var settings = connectInfo;
             if (settings == null)
             {
                 throw new ArgumentException("connectInfo is not set.");
@@ -219,7 +219,7 @@ namespace PowdImpedMeasApp
         /// </summary>
         private int EnumComPorts(Dictionary<string, string> tbl, CCommSerialPortSearchCondition condition)
         {
-            var currPort = AddFrameworkSerialPorts();
+            var currPort = GetFrameworkSerialPorts();
 
             if (!m_currPorts.SequenceEqual(currPort))
             {
@@ -300,11 +300,9 @@ namespace PowdImpedMeasApp
             }
         }
 
-        private static string[] AddFrameworkSerialPorts()
+        private static string[] GetFrameworkSerialPorts()
         {
-            var ports = SerialPort.GetPortNames();
-
-            return ports;
+            return SerialPort.GetPortNames();
         }
 
         /// <summary>
