@@ -186,7 +186,7 @@ namespace PowdImpedMeasApp
 
                 if (JudgeDisplacementMeterPort(m_serialSettings, out needRetry, out errNo) == true)
                 {
-                    // 機器情報をワークに格納する
+                    // 機器情報を返す
                     return new DataDevInfo
                     {
                         Port = port
