@@ -983,7 +983,7 @@ namespace PowdImpedMeasApp
                         // 成功した場合
                         if (!isFailed && outputDm != null && outputDm.IsSuccess)
                         {
-                            var v = (DataMeasDispMeter)outputDm.MeasData.DispData;
+                            var v = outputDm.MeasData.DispData;
 
                             outData.IsSuccess = true;
                             outData.MeasData.DispData = v;
@@ -1008,7 +1008,7 @@ namespace PowdImpedMeasApp
                     // 成功した場合
                     if (!isFailed && outputPm != null && outputPm.IsSuccess)
                     {
-                        var v = (DataMeasPressMeter)outputPm.MeasData.PressData;
+                        var v = outputPm.MeasData.PressData;
 
                         if (v != null)
                         {
@@ -1537,7 +1537,7 @@ namespace PowdImpedMeasApp
 
             DataMeasFinish outFinish = this.CreateMeasFinishOutput(m_outputLcrRm, isStop, errType, errCode);
 
-            this.PostMeasFinish?.Invoke((IDataDevOutput)outFinish);
+            this.PostMeasFinish?.Invoke(outFinish);
             return true;
         }
 
@@ -1816,7 +1816,7 @@ namespace PowdImpedMeasApp
             , E_MEAS_ERR errCode
             )
         {
-            DataMeasFinish outFinish = new DataMeasFinish
+            return new DataMeasFinish
             {
                 IsSuccess = !isStop,
                 IsForceTerminate = isStop,
@@ -1826,8 +1826,6 @@ namespace PowdImpedMeasApp
                 RepeatCountMax = m_measParam.Repeat,
                 CurrentRepeatCount = m_measRepeatCount + 1
             };
-
-            return outFinish;
         }
 
         /// <summary>
