@@ -1734,8 +1734,7 @@ namespace PowdImpedMeasApp
                 footerCommon.REditMode = E_REDIT_MODE.NON_EDIT;
                 if (3 <= firstRecord.Length && !string.IsNullOrEmpty(firstRecord[2]))
                 {
-                    int tmpRe = ParseInteger(firstRecord, 2, false);
-                    footerCommon.REditMode = DS.Tools.CTools.EnumCast(tmpRe, E_REDIT_MODE.NON_EDIT);
+                    footerCommon.REditMode = DS.Tools.CTools.EnumCast(ParseInteger(firstRecord, 2, false), E_REDIT_MODE.NON_EDIT);
                 }
 
                 // common footer status.
@@ -1853,12 +1852,10 @@ namespace PowdImpedMeasApp
         {
             try
             {
-                string[][] resLines = null;
                 using (DS.Helper.CAppCsv csv = new DS.Helper.CAppCsv(fileName, "r"))
                 {
-                    resLines = csv.Read();
+                    return csv.Read();
                 }
-                return resLines;
             }
             catch (Exception ex)
             {

@@ -282,9 +282,7 @@ namespace PowdImpedMeasApp
                     if (!m_csv.WriteLine(header))
                     {
                         // エラー処理
-                        string message = GetCsvErrMsg(m_csv, "Failed to save appversion to result csv.");
-
-                        m_wlog.LogErr(message);
+                        m_wlog.LogErr(GetCsvErrMsg(m_csv, "Failed to save appversion to result csv."));
 
                         return E_ERR_CD.ERR_SAVE_FILE;
                     }
@@ -316,9 +314,7 @@ namespace PowdImpedMeasApp
                 if (!m_csv.WriteLine(records))
                 {
                     // エラー処理
-                    string message = GetCsvErrMsg(m_csv, "Failed to save record titles to result csv.");
-
-                    m_wlog.LogErr(message);
+                    m_wlog.LogErr(GetCsvErrMsg(m_csv, "Failed to save record titles to result csv."));
 
                     return E_ERR_CD.ERR_SAVE_FILE;
                 }
@@ -375,9 +371,7 @@ namespace PowdImpedMeasApp
                 if (!m_csv.Write(csvRecordList.ToArray()))
                 {
                     // エラー処理
-                    string message = GetCsvErrMsg(m_csv, "Failed to save records to result csv.");
-
-                    m_wlog.LogErr(message);
+                    m_wlog.LogErr(GetCsvErrMsg(m_csv, "Failed to save records to result csv."));
 
                     return E_ERR_CD.ERR_SAVE_FILE;
                 }
@@ -484,9 +478,7 @@ namespace PowdImpedMeasApp
             }
 
             // エラー処理
-            string errorMessage = $"{message}({reason})";
-
-            return errorMessage;
+            return $"{message}({reason})";
         }
     }
 }
