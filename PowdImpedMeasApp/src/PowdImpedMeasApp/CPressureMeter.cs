@@ -574,10 +574,9 @@ namespace PowdImpedMeasApp
 
                 m_wlog.LogAct("Calibration " + Name + ".");
 
-                string cmdStr = ZERO_OFFSET_CMD;
                 string result;
                 // Check cmd accept and parse result
-                if (SendAndReceive(cmdStr, out result) == false)
+                if (SendAndReceive(ZERO_OFFSET_CMD, out result) == false)
                 {
                     m_wlog.LogErr("Failed receive calibration result.(cd:" + LastErrCode + ")");
 

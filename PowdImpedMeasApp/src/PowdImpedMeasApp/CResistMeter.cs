@@ -16,9 +16,9 @@ namespace PowdImpedMeasApp {
         private readonly int MEAS_COMM_TIMEOUT_MS;
         private const string SEARCH_RES_KEY = "RM";
 
-        private const double OVER_RANGE_VALUE_MIN = (double)1E+15;
-        private const double OVER_RANGE_VALUE_MAX = (double)1E+23;
-        private const double MEAS_ERR_VALUE_THRESH = (double)1E+23;
+        private const double OVER_RANGE_VALUE_MIN = 1E+15;
+        private const double OVER_RANGE_VALUE_MAX = 1E+23;
+        private const double MEAS_ERR_VALUE_THRESH = 1E+23;
         #endregion
 
         #region MemberVariable
