@@ -340,8 +340,7 @@ namespace PowdImpedMeasApp
                         }
                     }
                     // タスクの終了を待つ
-                    Task[] taskArray = tasks.ToArray();
-                    Task.WaitAll(taskArray);
+                    Task.WaitAll(tasks.ToArray());
 
                     // エラーコード更新
                     for (int i = 0; i < chartInDatas.Count; i++)

@@ -167,8 +167,7 @@ namespace PowdImpedMeasApp
                 var useDevComs = m_devComInfos.Where(item => item.ComInfo.Name == useConn.Port);
                 if (useDevComs.Any())
                 {
-                    CComDevInfo useDevCom = useDevComs.First();
-                    m_devCommTbl[dev] = useDevCom;
+                    m_devCommTbl[dev] = useDevComs.First();
                     m_devCommTbl[dev].Status = E_COM_STATUS.UNKNOWN;    // 直ちに接続できないので不明に変更しておく
                 }
             }
@@ -791,8 +790,7 @@ namespace PowdImpedMeasApp
         /// <summary>Releases the and disconnect.</summary>
         private void ReleaseAndDisconnect()
         {
-            Task[] tasks = m_disconnTasks.Values.ToArray();
-            Task.WaitAll(tasks);
+            Task.WaitAll(m_disconnTasks.Values.ToArray());
             m_disconnTasks.Clear();
 
             // あとはまとめてアンマネージ解放とかすりゃええじゃろ・・・
