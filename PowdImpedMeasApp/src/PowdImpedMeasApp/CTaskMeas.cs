@@ -1288,7 +1288,7 @@ namespace PowdImpedMeasApp
         /// <returns>true:変動量内</returns>
         private bool IsTriggerFluctuation(List<double> fluctuationList)
         {
-            if (double.MinValue == m_triggerInfo.ThickDispValueUm)
+            if (DataMeasTriggerInfo.NOT_USE_THICK_DISP_VALUE == m_triggerInfo.ThickDispValueUm)
             {
                 return false;
             }
