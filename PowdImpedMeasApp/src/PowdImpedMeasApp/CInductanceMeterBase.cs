@@ -1420,7 +1420,7 @@ namespace PowdImpedMeasApp
             {
                 string[] arry = result.Split(',');
 
-                // +APC/No.49 開始=IM3536不具合対応
+                // 開始=IM3536不具合対応
                 // ・IM3591-10の場合、モニタリング値の返却数が８つで返却される。分析結果を以下に示す。
                 //   0個目：APCモード
                 //   1個目：電圧モニタリング値
@@ -1451,7 +1451,7 @@ namespace PowdImpedMeasApp
 
                 data.OrgAsciiResponse = result;
 
-                // +APC/No.49 終了=IM3536不具合対応
+                // 終了=IM3536不具合対応
 
                 // カンマ句切りで分割
                 string recVmoni = "";
