@@ -282,43 +282,43 @@ namespace PowdImpedMeasApp
                 return base.Measure(data);
             }
 
-            DataMeasLCR ret;
+            DataMeasLCR lcrData;
 
             m_wlog.LogAct("call Measure.");
 
             // IF Check
-            ret = data as DataMeasLCR;
+            lcrData = data as DataMeasLCR;
             if (data == null)
             { throw new System.ArgumentNullException("Argument(data) null."); }
 
             // Process
-            ret.ClearOut();
+            lcrData.ClearOut();
 
             try
             {
-                ret.Values.Frequency = ret.InValue.Frequency + 0.0001;
-                ret.Values.FrequencyStr = $"{ret.Values.Frequency}";
-                ret.Values.Z = m_rand.Next(0, 100) / 1000d;
-                ret.Values.ZStr = $"{ret.Values.Z}";
-                ret.Values.Theta = m_rand.Next(0, 100) / 1000d;
-                ret.Values.ThetaStr = $"{ret.Values.Theta}";
-                ret.Values.Rs = m_rand.Next(0, 100) / 1000d;
-                ret.Values.RsStr = $"{ret.Values.Rs}";
-                ret.Values.X = m_rand.Next(0, 100) / 1000d;
-                ret.Values.XStr = $"{ret.Values.X}";
-                ret.TimeStamp = DateTime.Now;
+                lcrData.Values.Frequency = lcrData.InValue.Frequency + 0.0001;
+                lcrData.Values.FrequencyStr = $"{lcrData.Values.Frequency}";
+                lcrData.Values.Z = m_rand.Next(0, 100) / 1000d;
+                lcrData.Values.ZStr = $"{lcrData.Values.Z}";
+                lcrData.Values.Theta = m_rand.Next(0, 100) / 1000d;
+                lcrData.Values.ThetaStr = $"{lcrData.Values.Theta}";
+                lcrData.Values.Rs = m_rand.Next(0, 100) / 1000d;
+                lcrData.Values.RsStr = $"{lcrData.Values.Rs}";
+                lcrData.Values.X = m_rand.Next(0, 100) / 1000d;
+                lcrData.Values.XStr = $"{lcrData.Values.X}";
+                lcrData.TimeStamp = DateTime.Now;
                 var err = m_devErr.GetErr("Value");
                 if (err != default(E_MEAS_VAL_ERR_LCR))
                 {
                     m_wlog.LogErr($"Error occur. ({err})");
                 }
-                ret.Status = err;
-                ret.Values.OrgAsciiResponse = ret.Values.ToString();
-                ret.Moni.Vmoni = 0.003500061;
-                ret.Moni.VmoniStr = $"{ret.Moni.Vmoni}";
-                ret.Moni.Imoni = 0.01015322;
-                ret.Moni.ImoniStr = $"{ret.Moni.Imoni}";
-                ret.Moni.OrgAsciiResponse = ret.Moni.ToString();
+                lcrData.Status = err;
+                lcrData.Values.OrgAsciiResponse = lcrData.Values.ToString();
+                lcrData.Moni.Vmoni = 0.003500061;
+                lcrData.Moni.VmoniStr = $"{lcrData.Moni.Vmoni}";
+                lcrData.Moni.Imoni = 0.01015322;
+                lcrData.Moni.ImoniStr = $"{lcrData.Moni.Imoni}";
+                lcrData.Moni.OrgAsciiResponse = lcrData.Moni.ToString();
 
                 // return
                 return true;

@@ -259,7 +259,7 @@ namespace PowdImpedMeasApp
                 return base.Measure(data);
             }
 
-            DataMeasPressMeter mewData;
+            DataMeasPressMeter measData;
 
             m_wlog.LogAct("call Measure. [dummy]");
 
@@ -268,20 +268,20 @@ namespace PowdImpedMeasApp
             { throw new System.ArgumentNullException("Argument(data) null."); }
 
             // Process
-            mewData = (DataMeasPressMeter)data;
-            mewData.Clear();
+            measData = (DataMeasPressMeter)data;
+            measData.Clear();
 
             try
             {
-                mewData.Value = m_rand.Next(0, 200) / 10d;
-                mewData.ValueStr = mewData.Value.ToString();
+                measData.Value = m_rand.Next(0, 200) / 10d;
+                measData.ValueStr = measData.Value.ToString();
                 var err = m_devErr.GetErr("Value");
                 if (err != default(E_MEAS_VAL_ERR_PM))
                 {
                     m_wlog.LogErr($"Error occur. ({err})");
                 }
-                mewData.Status = err;
-                mewData.TimeStamp = DateTime.Now;
+                measData.Status = err;
+                measData.TimeStamp = DateTime.Now;
 
                 // return
                 return true;

@@ -246,20 +246,20 @@ namespace PowdImpedMeasApp
             { throw new System.ArgumentNullException("Argument(data) null."); }
 
             // Process
-            var mewData = (DataMeasResist)data;
-            mewData.Clear();
+            var measData = (DataMeasResist)data;
+            measData.Clear();
 
             try
             {
-                mewData.Value = m_rand.Next(1, 1000) / 1000d;
-                mewData.ValueStr = mewData.Value.ToString();
+                measData.Value = m_rand.Next(1, 1000) / 1000d;
+                measData.ValueStr = measData.Value.ToString();
                 var err = m_devErr.GetErr("Value");
                 if (err != default(E_MEAS_VAL_ERR_RM))
                 {
                     m_wlog.LogErr($"Error occur. ({err})");
                 }
-                mewData.Status = err;
-                mewData.TimeStamp = DateTime.Now;
+                measData.Status = err;
+                measData.TimeStamp = DateTime.Now;
 
                 // return
                 return true;
