@@ -1322,12 +1322,12 @@ namespace PowdImpedMeasApp
                 // read each lines.
                 string[] lineRange = GetCsvLine();
                 string[] lineSpeed = GetCsvLine();
-                string[] line0 = GetCsvLine();
+                string[] lineAdj0 = GetCsvLine();
 
                 info.Range = ParseStr(lineRange, 1, false);
                 info.RangeName = ParseStr(lineRange, 2, false);
                 info.Speed = ParseStr(lineSpeed, 1, false);
-                info.Adj0 = ParseStr(line0, 1, false);
+                info.Adj0 = ParseStr(lineAdj0, 1, false);
                 return E_ERR_CD.SUCCESS;
             }
             catch (NullReferenceException ex)

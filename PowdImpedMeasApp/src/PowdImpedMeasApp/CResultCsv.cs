@@ -288,7 +288,7 @@ namespace PowdImpedMeasApp
                     }
                 }
 
-                string[] records = new string[] {
+                string[] titles = new string[] {
                     Quote("Filename"),
                     Quote("Sample name"),
                     Quote("Comment"),
@@ -311,7 +311,7 @@ namespace PowdImpedMeasApp
                     Quote("Relative Permittivity"),
                 };
 
-                if (!m_csv.WriteLine(records))
+                if (!m_csv.WriteLine(titles))
                 {
                     // エラー処理
                     m_wlog.LogErr(GetCsvErrMsg(m_csv, "Failed to save record titles to result csv."));
