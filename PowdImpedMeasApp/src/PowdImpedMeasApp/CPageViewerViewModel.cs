@@ -687,11 +687,11 @@ namespace PowdImpedMeasApp
                 if (CanAddPair(chartInDatas[i]) == false)
                 {
                     // 対象サンプル名のファイル数が上限値を満たす場合にに対してファイルリストのチェックを外す
-                    IEnumerable<DataPageViewerFile> de =
+                    IEnumerable<DataPageViewerFile> matchedFiles =
                         files.Where(item => item.Property.Path == chartInDatas[i].FileName);
-                    if (de.Any() == true)
+                    if (matchedFiles.Any() == true)
                     {
-                        de.First().Property.IsChecked = false;
+                        matchedFiles.First().Property.IsChecked = false;
                     }
                     chartInDatas[i] = null;
                     isModify = true;
