@@ -516,16 +516,16 @@ namespace PowdImpedMeasApp {
                 data.ValueStr = result;
 
                 // 小数点文字の変換
-                var result2 = DS.Tools.CTools.ConvertDecimalSeparator(result, ".");
+                var periodResult = DS.Tools.CTools.ConvertDecimalSeparator(result, ".");
 
-                if (!double.TryParse(result2, out valueTmp)) {
+                if (!double.TryParse(periodResult, out valueTmp)) {
                     data.Value = 0;
                     data.Status = E_MEAS_VAL_ERR_RM.OTHER_ERR;
                     isSuccess = false;
                 }
                 else {
                     data.Value = valueTmp;
-                    data.ValueStr = result2;
+                    data.ValueStr = periodResult;
                     valueTmp = Math.Abs(valueTmp);
                     if (MEAS_ERR_VALUE_THRESH < valueTmp) {
                         data.Status = E_MEAS_VAL_ERR_RM.MEAS_ERR;
