@@ -16,9 +16,9 @@ namespace PowdImpedMeasApp
                 return;
             }
 
-            double svsFreq = measSetup.SweepSettings.StartFrequency.Value;
-            double evsFreq = measSetup.SweepSettings.StopFrequency.Value;
-            double cstFreq = measSetup.ContinuousSettings.Frequency.Value;
+            double oldStartFreq = measSetup.SweepSettings.StartFrequency.Value;
+            double oldStopFreq = measSetup.SweepSettings.StopFrequency.Value;
+            double oldContFreq = measSetup.ContinuousSettings.Frequency.Value;
 
             isChanged |= dstInfo.ConvertFrequency(measSetup.SweepSettings.StartFrequency);  // sweep mode start frequency
             isChanged |= dstInfo.ConvertFrequency(measSetup.SweepSettings.StopFrequency);   // sweep mode stop frequency
@@ -26,7 +26,7 @@ namespace PowdImpedMeasApp
             if (isChanged)
             {
                 wlog?.LogTrc(string.Format("Convert LCR frequency. ([{0}] start:{1}, stop:{2}, cont:{3} => [{4}] start:{5}, stop:{6}, cont:{7})",
-                    srcInfo.Name, svsFreq, evsFreq, cstFreq, dstInfo.Name,
+                    srcInfo.Name, oldStartFreq, oldStopFreq, oldContFreq, dstInfo.Name,
                     measSetup.SweepSettings.StartFrequency.Value, measSetup.SweepSettings.StopFrequency.Value, measSetup.ContinuousSettings.Frequency.Value));
             }
             // range of measure setup
