@@ -49,7 +49,7 @@ namespace PowdImpedMeasApp
                     levelInfoString = CreateStringLevel(setupInfo.MeasLevel);
                     break;
                 case E_MEAS_MODE.AC_CONT:
-                    measModeString = CreateStringCount(setupInfo);
+                    measModeString = CreateStringCont(setupInfo);
                     lcrInfoString = CreateStringLCR(setupInfo.LcrSettings, lcrTypeInfo);
                     levelInfoString = CreateStringLevel(setupInfo.MeasLevel);
                     break;
@@ -83,7 +83,7 @@ namespace PowdImpedMeasApp
                 "\n -num: " + GetExtIntString(setupData.SweepSettings.Num) + " pt" +          
                 "\n";
         }
-        public string CreateStringCount(DataMeasSetup setupData)
+        public string CreateStringCont(DataMeasSetup setupData)
         {
             return MeasModeToStr[E_MEAS_MODE.AC_CONT] +
                 "\n -freq: " + GetExtDoubleString(setupData.ContinuousSettings.Frequency) + " Hz" +
