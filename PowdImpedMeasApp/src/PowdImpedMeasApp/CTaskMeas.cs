@@ -11,7 +11,6 @@ using D = System.Diagnostics;
 namespace PowdImpedMeasApp
 {
     using static PowdImpedMeasApp.CCtrlMeas;
-    using SW = System.Diagnostics.Stopwatch;
 
     /// <summary>
     /// 測定タスククラス
@@ -68,7 +67,7 @@ namespace PowdImpedMeasApp
         /// <summary>
         /// 間隔計測用ストップウォッチ
         /// </summary>
-        private SW m_swMeasInval = new SW();
+        private Stopwatch m_swMeasInval = new Stopwatch();
         /// <summary>
         /// リアルモード測定間隔(ms)
         /// </summary>
@@ -242,11 +241,11 @@ namespace PowdImpedMeasApp
         /// <summary>
         /// 変動量取得用ストップウォッチ
         /// </summary>
-        private SW m_swFlucationCollectWait = new SW();
+        private Stopwatch m_swFlucationCollectWait = new Stopwatch();
         /// <summary>
         /// 測定待開始用ストップウォッチ
         /// </summary>
-        private SW m_swTriggerWait = new SW();
+        private Stopwatch m_swTriggerWait = new Stopwatch();
 
         /// <summary>
         /// 装置警告メッセージ
@@ -256,7 +255,7 @@ namespace PowdImpedMeasApp
         /// <summary>
         /// 測定時間見積もりの計測タイマーリスト
         /// </summary>
-        private List<SW> m_swTimeList = new List<SW>();
+        private List<Stopwatch> m_swTimeList = new List<Stopwatch>();
         // 定数
         /// <summary>
         /// 変位計用ストップウォッチのインデックス
@@ -2122,9 +2121,9 @@ namespace PowdImpedMeasApp
         [Conditional("DEBUG_PRINT_EXEC_TIME")]
         private void InitStopWatchs()
         {
-            m_swTimeList.Add(new SW());
-            m_swTimeList.Add(new SW());
-            m_swTimeList.Add(new SW());
+            m_swTimeList.Add(new Stopwatch());
+            m_swTimeList.Add(new Stopwatch());
+            m_swTimeList.Add(new Stopwatch());
         }
 
         /// <summary>
