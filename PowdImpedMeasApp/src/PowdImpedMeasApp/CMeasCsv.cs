@@ -1322,12 +1322,12 @@ namespace PowdImpedMeasApp
                 // read each lines.
                 string[] lineRange = GetCsvLine();
                 string[] lineSpeed = GetCsvLine();
-                string[] line0 = GetCsvLine();
+                string[] lineAdj0 = GetCsvLine();
 
                 info.Range = ParseStr(lineRange, 1, false);
                 info.RangeName = ParseStr(lineRange, 2, false);
                 info.Speed = ParseStr(lineSpeed, 1, false);
-                info.Adj0 = ParseStr(line0, 1, false);
+                info.Adj0 = ParseStr(lineAdj0, 1, false);
                 return E_ERR_CD.SUCCESS;
             }
             catch (NullReferenceException ex)
@@ -1734,8 +1734,7 @@ namespace PowdImpedMeasApp
                 footerCommon.REditMode = E_REDIT_MODE.NON_EDIT;
                 if (3 <= firstRecord.Length && !string.IsNullOrEmpty(firstRecord[2]))
                 {
-                    int tmpRe = ParseInteger(firstRecord, 2, false);
-                    footerCommon.REditMode = DS.Tools.CTools.EnumCast(tmpRe, E_REDIT_MODE.NON_EDIT);
+                    footerCommon.REditMode = DS.Tools.CTools.EnumCast(ParseInteger(firstRecord, 2, false), E_REDIT_MODE.NON_EDIT);
                 }
 
                 // common footer status.
@@ -1853,12 +1852,10 @@ namespace PowdImpedMeasApp
         {
             try
             {
-                string[][] resLines = null;
                 using (DS.Helper.CAppCsv csv = new DS.Helper.CAppCsv(fileName, "r"))
                 {
-                    resLines = csv.Read();
+                    return csv.Read();
                 }
-                return resLines;
             }
             catch (Exception ex)
             {

@@ -340,8 +340,7 @@ namespace PowdImpedMeasApp
                         }
                     }
                     // タスクの終了を待つ
-                    Task[] taskArray = tasks.ToArray();
-                    Task.WaitAll(taskArray);
+                    Task.WaitAll(tasks.ToArray());
 
                     // エラーコード更新
                     for (int i = 0; i < chartInDatas.Count; i++)
@@ -688,11 +687,11 @@ namespace PowdImpedMeasApp
                 if (CanAddPair(chartInDatas[i]) == false)
                 {
                     // 対象サンプル名のファイル数が上限値を満たす場合にに対してファイルリストのチェックを外す
-                    IEnumerable<DataPageViewerFile> de =
+                    IEnumerable<DataPageViewerFile> matchedFiles =
                         files.Where(item => item.Property.Path == chartInDatas[i].FileName);
-                    if (de.Any() == true)
+                    if (matchedFiles.Any() == true)
                     {
-                        de.First().Property.IsChecked = false;
+                        matchedFiles.First().Property.IsChecked = false;
                     }
                     chartInDatas[i] = null;
                     isModify = true;

@@ -16,9 +16,9 @@ namespace PowdImpedMeasApp {
         private readonly int MEAS_COMM_TIMEOUT_MS;
         private const string SEARCH_RES_KEY = "RM";
 
-        private const double OVER_RANGE_VALUE_MIN = (double)1E+15;
-        private const double OVER_RANGE_VALUE_MAX = (double)1E+23;
-        private const double MEAS_ERR_VALUE_THRESH = (double)1E+23;
+        private const double OVER_RANGE_VALUE_MIN = 1E+15;
+        private const double OVER_RANGE_VALUE_MAX = 1E+23;
+        private const double MEAS_ERR_VALUE_THRESH = 1E+23;
         #endregion
 
         #region MemberVariable
@@ -516,16 +516,16 @@ namespace PowdImpedMeasApp {
                 data.ValueStr = result;
 
                 // 小数点文字の変換
-                var result2 = DS.Tools.CTools.ConvertDecimalSeparator(result, ".");
+                var periodResult = DS.Tools.CTools.ConvertDecimalSeparator(result, ".");
 
-                if (!double.TryParse(result2, out valueTmp)) {
+                if (!double.TryParse(periodResult, out valueTmp)) {
                     data.Value = 0;
                     data.Status = E_MEAS_VAL_ERR_RM.OTHER_ERR;
                     isSuccess = false;
                 }
                 else {
                     data.Value = valueTmp;
-                    data.ValueStr = result2;
+                    data.ValueStr = periodResult;
                     valueTmp = Math.Abs(valueTmp);
                     if (MEAS_ERR_VALUE_THRESH < valueTmp) {
                         data.Status = E_MEAS_VAL_ERR_RM.MEAS_ERR;

@@ -11,7 +11,6 @@ using D = System.Diagnostics;
 namespace PowdImpedMeasApp
 {
     using static PowdImpedMeasApp.CCtrlMeas;
-    using SW = System.Diagnostics.Stopwatch;
 
     /// <summary>
     /// 測定タスククラス
@@ -68,7 +67,7 @@ namespace PowdImpedMeasApp
         /// <summary>
         /// 間隔計測用ストップウォッチ
         /// </summary>
-        private SW m_swMeasInval = new SW();
+        private Stopwatch m_swMeasInval = new Stopwatch();
         /// <summary>
         /// リアルモード測定間隔(ms)
         /// </summary>
@@ -242,11 +241,11 @@ namespace PowdImpedMeasApp
         /// <summary>
         /// 変動量取得用ストップウォッチ
         /// </summary>
-        private SW m_swFlucationCollectWait = new SW();
+        private Stopwatch m_swFlucationCollectWait = new Stopwatch();
         /// <summary>
         /// 測定待開始用ストップウォッチ
         /// </summary>
-        private SW m_swTriggerWait = new SW();
+        private Stopwatch m_swTriggerWait = new Stopwatch();
 
         /// <summary>
         /// 装置警告メッセージ
@@ -256,7 +255,7 @@ namespace PowdImpedMeasApp
         /// <summary>
         /// 測定時間見積もりの計測タイマーリスト
         /// </summary>
-        private List<SW> m_swTimeList = new List<SW>();
+        private List<Stopwatch> m_swTimeList = new List<Stopwatch>();
         // 定数
         /// <summary>
         /// 変位計用ストップウォッチのインデックス
@@ -983,7 +982,7 @@ namespace PowdImpedMeasApp
                         // 成功した場合
                         if (!isFailed && outputDm != null && outputDm.IsSuccess)
                         {
-                            var v = (DataMeasDispMeter)outputDm.MeasData.DispData;
+                            var v = outputDm.MeasData.DispData;
 
                             outData.IsSuccess = true;
                             outData.MeasData.DispData = v;
@@ -1008,7 +1007,7 @@ namespace PowdImpedMeasApp
                     // 成功した場合
                     if (!isFailed && outputPm != null && outputPm.IsSuccess)
                     {
-                        var v = (DataMeasPressMeter)outputPm.MeasData.PressData;
+                        var v = outputPm.MeasData.PressData;
 
                         if (v != null)
                         {
@@ -1288,7 +1287,7 @@ namespace PowdImpedMeasApp
         /// <returns>true:変動量内</returns>
         private bool IsTriggerFluctuation(List<double> fluctuationList)
         {
-            if (double.MinValue == m_triggerInfo.ThickDispValueUm)
+            if (DataMeasTriggerInfo.NOT_USE_THICK_DISP_VALUE == m_triggerInfo.ThickDispValueUm)
             {
                 return false;
             }
@@ -1537,7 +1536,7 @@ namespace PowdImpedMeasApp
 
             DataMeasFinish outFinish = this.CreateMeasFinishOutput(m_outputLcrRm, isStop, errType, errCode);
 
-            this.PostMeasFinish?.Invoke((IDataDevOutput)outFinish);
+            this.PostMeasFinish?.Invoke(outFinish);
             return true;
         }
 
@@ -1816,7 +1815,7 @@ namespace PowdImpedMeasApp
             , E_MEAS_ERR errCode
             )
         {
-            DataMeasFinish outFinish = new DataMeasFinish
+            return new DataMeasFinish
             {
                 IsSuccess = !isStop,
                 IsForceTerminate = isStop,
@@ -1826,8 +1825,6 @@ namespace PowdImpedMeasApp
                 RepeatCountMax = m_measParam.Repeat,
                 CurrentRepeatCount = m_measRepeatCount + 1
             };
-
-            return outFinish;
         }
 
         /// <summary>
@@ -2124,9 +2121,9 @@ namespace PowdImpedMeasApp
         [Conditional("DEBUG_PRINT_EXEC_TIME")]
         private void InitStopWatchs()
         {
-            m_swTimeList.Add(new SW());
-            m_swTimeList.Add(new SW());
-            m_swTimeList.Add(new SW());
+            m_swTimeList.Add(new Stopwatch());
+            m_swTimeList.Add(new Stopwatch());
+            m_swTimeList.Add(new Stopwatch());
         }
 
         /// <summary>
