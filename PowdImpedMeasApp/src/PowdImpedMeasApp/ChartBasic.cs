@@ -627,7 +627,7 @@ namespace PowdImpedMeasApp
             RegistViewSeries(chartInfo, name, points, seriId, E_MEAS_MODE.AC_SWEEP); // 散布図描画情報に測定データを登録する
 
             double x0Rs = meas.Footer.Common.R;
-            if (-2000d != x0Rs)
+            if (CDCRWrapper.GetDcrDefaultValue() != x0Rs)
             {
                 List<XYPoint> pointsR = new List<XYPoint>();
                 XYPoint pointR = new XYPoint();
@@ -802,7 +802,7 @@ namespace PowdImpedMeasApp
             ChartViewSeries newSeri = null;
             double xRs = meas.Footer.Common.R;
             int index = -1;
-            if (-2000d != xRs)
+            if (CDCRWrapper.GetDcrDefaultValue() != xRs)
             {
                 List<XYPoint> pointsR = new List<XYPoint>();
                 XYPoint pointR = new XYPoint();
