@@ -196,7 +196,7 @@ namespace PowdImpedMeasApp
                 SetProperty(ref m_eUnitWait, value);
 
                 //setStrを走らせて表示の変更を反映する。
-                if (ValuePress == double.MinValue)
+                if (ValuePress == UNKNOWN_VALUE_PRESS_D)
                 {
                     SetStrValuePress(UNKNOWN_VALUE_PRESS, false);
                 }
