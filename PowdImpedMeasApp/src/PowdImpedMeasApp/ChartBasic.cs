@@ -880,9 +880,9 @@ namespace PowdImpedMeasApp
         private ChartInfo CreateChartInfoSweep()
         {
             // X軸候補
-            List<AxesItem> xLists = new List<AxesItem> { new AxesItem(0, ((string)CGFunc.GetResourceDictionaryString("MeasViewer.chartRs"))) };
+            List<AxesItem> xLists = new List<AxesItem> { new AxesItem(0, CGFunc.GetResourceDictionaryString("MeasViewer.chartRs")) };
             // Y軸候補
-            List<AxesItem> yLists = new List<AxesItem> { new AxesItem(0, ((string)CGFunc.GetResourceDictionaryString("MeasViewer.chartX"))) };
+            List<AxesItem> yLists = new List<AxesItem> { new AxesItem(0, CGFunc.GetResourceDictionaryString("MeasViewer.chartX")) };
 
             AxesItem opt = new AxesItem(0, "Freq");
             List<ChartViewSeries> series = new List<ChartViewSeries>();
