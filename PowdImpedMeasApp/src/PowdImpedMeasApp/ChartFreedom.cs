@@ -463,8 +463,7 @@ namespace PowdImpedMeasApp
 
             List<XYPoint> xyPoints = new List<XYPoint> { xyPoint };
             int newSeriId = this.m_curSeriId++;
-            int viewSeriIdx = RegistViewSeries(chartInfo, name, xyPoints, newSeriId, mode);
-            return viewSeriIdx;
+            return RegistViewSeries(chartInfo, name, xyPoints, newSeriId, mode);
         }
 
         private XYPoint CreateXYPoint(IDataChartInput inputData)
@@ -489,15 +488,13 @@ namespace PowdImpedMeasApp
             xyPoint.X.ElementData.Clear();
             foreach (E_POWDER_PARAM dispPrm in this.DispXTbl[E_MEAS_MODE.AC_CONT])
             {
-                double val = dataPow.GetDataAverage(dispPrm, true);
-                xyPoint.X.ElementData.Add(val);
+                xyPoint.X.ElementData.Add(dataPow.GetDataAverage(dispPrm, true));
             }
 
             xyPoint.Y.ElementData.Clear();
             foreach (E_POWDER_PARAM dispPrm in this.DispYTbl[E_MEAS_MODE.AC_CONT])
             {
-                double val = dataPow.GetDataAverage(dispPrm, true);
-                xyPoint.Y.ElementData.Add(val);
+                xyPoint.Y.ElementData.Add(dataPow.GetDataAverage(dispPrm, true));
             }
         }
 
@@ -605,9 +602,8 @@ namespace PowdImpedMeasApp
             {
                 seriTitles.Remove(item);
             }
-            int dataCnt = seriTitles.Count();
 
-            if (dataCnt <= 0)
+            if (seriTitles.Count <= 0)
             {
                 //-- 凡例自体を削除
                 SeriesTitleTbl.Remove(sery);
