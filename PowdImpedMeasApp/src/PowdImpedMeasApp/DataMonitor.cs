@@ -247,9 +247,8 @@ namespace PowdImpedMeasApp
 
             if (isError)
             {
-                string strErr = value;
                 StrValuePress = "--- " + strUnit;//全てエラー文字列のプロパティ変更の後に実行する必要がある。
-                StrErrorPress = strErr; //全てエラー文字列のプロパティ変更の前に実行する必要がある。
+                StrErrorPress = value; //全てエラー文字列のプロパティ変更の前に実行する必要がある。
             }
             else
             {
@@ -271,9 +270,8 @@ namespace PowdImpedMeasApp
 
             if (isError)
             {
-                string strErr = value;
                 StrValueDisp = "--- mm";
-                StrErrorDisp = strErr;
+                StrErrorDisp = value;
             }
             else
             {
