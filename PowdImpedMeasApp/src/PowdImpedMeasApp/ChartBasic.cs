@@ -349,10 +349,10 @@ namespace PowdImpedMeasApp
                             var scatters = m_registSeries.Where(info => info.Item2 == seri.SeriesId && !String.IsNullOrEmpty(info.Item3.Title)).Select(info => info.Item3);
                             if (scatters.Any())
                             {
-                                var item2 = scatters.ToArray().First();
-                                if (item2 != null)
+                                var titledScatter = scatters.ToArray().First();
+                                if (titledScatter != null)
                                 {
-                                    title = item2.Title;
+                                    title = titledScatter.Title;
                                 }
                                 SeriesTitleTbl.Add(item.Item3, title);
                             }
@@ -661,10 +661,10 @@ namespace PowdImpedMeasApp
                 return;
             }
 
-            List<double[]> positiveList = new List<double[]>();
+            List<double[]> yValueArrays = new List<double[]>();
             foreach (E_POWDER_PARAM param in DispParamY_CONT)
             {
-                positiveList.Add(powderData.GetDataArray(param));
+                yValueArrays.Add(powderData.GetDataArray(param));
             }
 
             List<XYPoint> points = new List<XYPoint>();
@@ -680,7 +680,7 @@ namespace PowdImpedMeasApp
                         if (CDevStatMgr.GetStatus(status) == E_STATUS.SUCCESS)
                         {
                             point.X.ElementData.Add(i);
-                            foreach (var datas in positiveList)
+                            foreach (var datas in yValueArrays)
                             {
                                 if (i < datas.Length)
                                 {
@@ -723,10 +723,10 @@ namespace PowdImpedMeasApp
                 return;
             }
 
-            List<double[]> positiveList = new List<double[]>();
+            List<double[]> yValueArrays = new List<double[]>();
             foreach (E_POWDER_PARAM param in DispParamY_DC)
             {
-                positiveList.Add(powderData.GetDataArray(param));
+                yValueArrays.Add(powderData.GetDataArray(param));
             }
 
             List<XYPoint> points = new List<XYPoint>();
@@ -742,7 +742,7 @@ namespace PowdImpedMeasApp
                         if (CDevStatMgr.GetStatus(status) == E_STATUS.SUCCESS)
                         {
                             point.X.ElementData.Add(i);
-                            foreach (var datas in positiveList)
+                            foreach (var datas in yValueArrays)
                             {
                                 if (i < datas.Length)
                                 {
@@ -801,7 +801,7 @@ namespace PowdImpedMeasApp
 
             ChartViewSeries newSeri = null;
             double xRs = meas.Footer.Common.R;
-            int index = -1;
+            int serialNo = -1;
             if (CDCRWrapper.GetDcrDefaultValue() != xRs)
             {
                 List<XYPoint> pointsR = new List<XYPoint>();
@@ -810,13 +810,13 @@ namespace PowdImpedMeasApp
                 pointR.Y.ElementData.Add(0);
                 pointsR.Add(pointR);
                 newSeri = new ChartViewSeries("", pointsR, 0, seriId, E_MEAS_MODE.AC_SWEEP);
-                index = ReplaceSeri(chartInfo, newSeri);
+                serialNo = ReplaceSeri(chartInfo, newSeri);
             }
             else
             {
-                index = DeleteSeri(chartInfo, "", seriId);
+                serialNo = DeleteSeri(chartInfo, "", seriId);
             }
-            return index;
+            return serialNo;
         }
 
         /// <summary>
@@ -828,13 +828,13 @@ namespace PowdImpedMeasApp
         private int ReplaceSeri(ChartInfo chartInfo, ChartViewSeries newSeri)
         {
             bool registed = false;
-            int index = -1;
+            int serialNo = -1;
             for (int i = 0; i < chartInfo.Series.Count; i++)
             {
                 if (chartInfo.Series[i].Title == newSeri.Title &&
                          chartInfo.Series[i].SeriesId == newSeri.SeriesId)
                 {
-                    index = newSeri.SerialNo = chartInfo.Series[i].SerialNo; // シリアルナンバーを引き継ぐ
+                    serialNo = newSeri.SerialNo = chartInfo.Series[i].SerialNo; // シリアルナンバーを引き継ぐ
                     chartInfo.Series[i] = newSeri;
                     registed = true;
                     break;
@@ -842,10 +842,10 @@ namespace PowdImpedMeasApp
             }
             if (!registed)
             {
-                index = RegistViewSeries(chartInfo,
+                serialNo = RegistViewSeries(chartInfo,
                     newSeri.Title, newSeri.MeasItems, newSeri.SeriesId, newSeri.MeasMode);
             }
-            return index;
+            return serialNo;
         }
 
         /// <summary>
@@ -857,18 +857,18 @@ namespace PowdImpedMeasApp
         /// <returns>削除したシリアル番号。未検出は-1を返す</returns>
         private int DeleteSeri(ChartInfo chartInfo, string title, int seriId)
         {
-            int index = -1;
+            int serialNo = -1;
             for (int i = 0; i < chartInfo.Series.Count; i++)
             {
                 if (chartInfo.Series[i].Title == title &&
                          chartInfo.Series[i].SeriesId == seriId)
                 {
-                    index = chartInfo.Series[i].SerialNo;
+                    serialNo = chartInfo.Series[i].SerialNo;
                     chartInfo.Series.RemoveAt(i);
                     break;
                 }
             }
-            return index;
+            return serialNo;
         }
         #endregion
 
