@@ -322,13 +322,13 @@ namespace PowdImpedMeasApp
                 return;
             }
 
-            var viewSeries = this.m_measFileTbl[fileName];
-            XYPoint xyPoint = viewSeries.Item5;
-            int seriaNo = viewSeries.Item4.SerialNo;
+            var fileEntry = this.m_measFileTbl[fileName];
+            XYPoint xyPoint = fileEntry.Item5;
+            int seriaNo = fileEntry.Item4.SerialNo;
 
             if (this.m_chartInfo != null)
             {
-                ChartViewSeries chartSeri = viewSeries.Item4;
+                ChartViewSeries chartSeri = fileEntry.Item4;
 
                 chartSeri.MeasItems.RemoveAll(i => { return i.Equals(xyPoint); });
 
@@ -403,10 +403,10 @@ namespace PowdImpedMeasApp
                 }
                 string title = this.GetSeriTitle(sample, mode, addMeasMode);
 
-                int index = this.AddChartSeries(ref m_chartInfo, xyPoint, title, mode);
+                int serialNo = this.AddChartSeries(ref m_chartInfo, xyPoint, title, mode);
                 viewSeries = this.m_chartInfo.Series[this.m_chartInfo.Series.Count - 1];
                 this.Data = m_chartInfo;
-                this.AddSeriesSerialNo(index, false);
+                this.AddSeriesSerialNo(serialNo, false);
 
                 // 本サンプルの系列が全て「_サンプル名」の場合、一つめの系列は「_サンプル名」をつける
                 // 系列名のみ変更するため、IDは更新しない
