@@ -11,7 +11,7 @@ namespace PowdImpedMeasApp
     /// </summary>
     class PseudoCircle
     {
-        Random _r0 = new Random();
+        Random _random = new Random();
 
 
         double _a;
@@ -41,7 +41,7 @@ namespace PowdImpedMeasApp
         {
             List<ScatterPoint> scatterCircle = new List<ScatterPoint>();
 
-            double treexpand;
+            double x;
             double y;
 
             //Math.PI = 180度ラジアンに変換
@@ -55,11 +55,11 @@ namespace PowdImpedMeasApp
 
             for (int i = plotNum - 1; 0 <= i; i--)
             {
-                treexpand = CalcEqualDivisionX(splitTheta, i, _r, _a);
-                y = CalcCircle(treexpand);
+                x = CalcEqualDivisionX(splitTheta, i, _r, _a);
+                y = CalcCircle(x);
                 y = AddRand(y);
 
-                scatterCircle.Add(new ScatterPoint(treexpand, y));
+                scatterCircle.Add(new ScatterPoint(x, y));
             }
 
             return scatterCircle;
@@ -68,7 +68,7 @@ namespace PowdImpedMeasApp
 
         double AddRand(double y)
         {
-            return y + _r0.Next(-100, 100) * 0.001;
+            return y + _random.Next(-100, 100) * 0.001;
         }
 
 
@@ -77,10 +77,10 @@ namespace PowdImpedMeasApp
             return CalcCircle(x, _a, _b, _r);
         }
 
-        double CalcCircle(double i,double a,double b,double r)
+        double CalcCircle(double x,double a,double b,double r)
         {
             double r2 = Math.Pow(r, 2);
-            double tmp = Math.Pow(i - a, 2);
+            double tmp = Math.Pow(x - a, 2);
 
             return Math.Sqrt(r2 - tmp) + b;
         }
