@@ -25,17 +25,17 @@ public class TrackerXYVisibilityConverter : IMultiValueConverter
             return Visibility.Visible;
         }
         //要素数2に合わせておく(AxisX.Title, AxisY.Title)
-        else if ((values[0] is Series) && (values[1] is string strant))
+        else if ((values[0] is Series) && (values[1] is string))
         {
             var series = (OxyPlot.Series.Series)values[0];
             var str = values[1] as string;
-            var Rdata = CGFunc.GetResourceDictionaryString("REditControl.plotViewREdit.R.Text");
-            if (series.Title == Rdata)
+            var rSeriesTitle = CGFunc.GetResourceDictionaryString("REditControl.plotViewREdit.R.Text");
+            if (series.Title == rSeriesTitle)
             {
-                var stra = CGFunc.GetResourceDictionaryString("REditControl.plotViewREdit.Sweep.AxisX.Title");
-                var strb = CGFunc.GetResourceDictionaryString("REditControl.plotViewREdit.Dc.AxisY.Title");
-                var strc = CGFunc.GetResourceDictionaryString("REditControl.plotViewREdit.Cont.AxisY.Title");
-                if (str != stra && str != strb && str != strc)
+                var sweepAxisXTitle = CGFunc.GetResourceDictionaryString("REditControl.plotViewREdit.Sweep.AxisX.Title");
+                var dcAxisYTitle = CGFunc.GetResourceDictionaryString("REditControl.plotViewREdit.Dc.AxisY.Title");
+                var contAxisYTitle = CGFunc.GetResourceDictionaryString("REditControl.plotViewREdit.Cont.AxisY.Title");
+                if (str != sweepAxisXTitle && str != dcAxisYTitle && str != contAxisYTitle)
                 {
                     return Visibility.Collapsed;
                 }
