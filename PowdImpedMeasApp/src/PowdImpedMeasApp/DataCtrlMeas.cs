@@ -20,7 +20,7 @@ namespace PowdImpedMeasApp
         /// <summary>
         /// 測定周期[m秒]
         /// </summary>
-        private uint m_measPeriodS = 1;
+        private uint m_measPeriodM = 1;
         /// <summary>
         /// 測定回数
         /// </summary>
@@ -80,14 +80,14 @@ namespace PowdImpedMeasApp
             {
                 lock (m_lockCtrl)
                 {
-                    return m_measPeriodS;
+                    return m_measPeriodM;
                 }
             }
             set
             {
                 lock (m_lockCtrl)
                 {
-                    m_measPeriodS = value;
+                    m_measPeriodM = value;
                 }
             }
         }
