@@ -328,11 +328,11 @@ namespace PowdImpedMeasApp
                 return defaultRangeValue;
             }
             string rangeValue = defaultRangeValue;
-            IEnumerable<DataLcrTypeRangeItem> indexWork =
+            IEnumerable<DataLcrTypeRangeItem> matchedRanges =
                 lcrTypeInfo.Ranges.Where(item => item.Name == rangeName);
-            if (indexWork.Any())
+            if (matchedRanges.Any())
             {
-                rangeValue = indexWork.First().Value;
+                rangeValue = matchedRanges.First().Value;
             }
             return rangeValue;
         }
@@ -355,11 +355,11 @@ namespace PowdImpedMeasApp
                 return defaultRangeName;
             }
             string rangeName = defaultRangeName;
-            IEnumerable<DataLcrTypeRangeItem> indexWork =
+            IEnumerable<DataLcrTypeRangeItem> matchedRanges =
                 lcrTypeInfo.Ranges.Where(item => item.Value == rangeValue);
-            if (indexWork.Any())
+            if (matchedRanges.Any())
             {
-                rangeName = indexWork.First().Name;
+                rangeName = matchedRanges.First().Name;
             }
             return rangeName;
         }
