@@ -115,10 +115,10 @@ namespace PowdImpedMeasApp
                 return false;
             }
 
-            string strFilePath = Path.GetDirectoryName(path);
-            if (!string.IsNullOrEmpty(strFilePath) && !Directory.Exists(strFilePath))
+            string strDirPath = Path.GetDirectoryName(path);
+            if (!string.IsNullOrEmpty(strDirPath) && !Directory.Exists(strDirPath))
             {
-                Directory.CreateDirectory(strFilePath);
+                Directory.CreateDirectory(strDirPath);
             }
 
             if (!CRwXml.WriteObjectData((T)this, path))
