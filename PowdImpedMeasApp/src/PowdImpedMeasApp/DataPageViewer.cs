@@ -200,9 +200,9 @@ namespace PowdImpedMeasApp
 
             m_checkedFolderFileDict[parent].Add(file);
 
-            bool bFolder = m_checkedFolderFileDict.Count <= m_checkedFolderMaxCount;
-            bool bFile = m_checkedFolderFileDict[parent].Count <= m_checkedFileMaxCount;
-            if (bFolder == false || bFile == false)
+            bool isFolderCountInLimit = m_checkedFolderFileDict.Count <= m_checkedFolderMaxCount;
+            bool isFileCountInLimit = m_checkedFolderFileDict[parent].Count <= m_checkedFileMaxCount;
+            if (isFolderCountInLimit == false || isFileCountInLimit == false)
             {
                 switch(CheckedFileMaxProcType)
                 {
