@@ -322,13 +322,13 @@ namespace PowdImpedMeasApp
                 return;
             }
 
-            var viewSeries = this.m_measFileTbl[fileName];
-            XYPoint xyPoint = viewSeries.Item5;
-            int seriaNo = viewSeries.Item4.SerialNo;
+            var fileEntry = this.m_measFileTbl[fileName];
+            XYPoint xyPoint = fileEntry.Item5;
+            int seriaNo = fileEntry.Item4.SerialNo;
 
             if (this.m_chartInfo != null)
             {
-                ChartViewSeries chartSeri = viewSeries.Item4;
+                ChartViewSeries chartSeri = fileEntry.Item4;
 
                 chartSeri.MeasItems.RemoveAll(i => { return i.Equals(xyPoint); });
 
@@ -403,10 +403,10 @@ namespace PowdImpedMeasApp
                 }
                 string title = this.GetSeriTitle(sample, mode, addMeasMode);
 
-                int index = this.AddChartSeries(ref m_chartInfo, xyPoint, title, mode);
+                int serialNo = this.AddChartSeries(ref m_chartInfo, xyPoint, title, mode);
                 viewSeries = this.m_chartInfo.Series[this.m_chartInfo.Series.Count - 1];
                 this.Data = m_chartInfo;
-                this.AddSeriesSerialNo(index, false);
+                this.AddSeriesSerialNo(serialNo, false);
 
                 // 本サンプルの系列が全て「_サンプル名」の場合、一つめの系列は「_サンプル名」をつける
                 // 系列名のみ変更するため、IDは更新しない
@@ -463,8 +463,7 @@ namespace PowdImpedMeasApp
 
             List<XYPoint> xyPoints = new List<XYPoint> { xyPoint };
             int newSeriId = this.m_curSeriId++;
-            int viewSeriIdx = RegistViewSeries(chartInfo, name, xyPoints, newSeriId, mode);
-            return viewSeriIdx;
+            return RegistViewSeries(chartInfo, name, xyPoints, newSeriId, mode);
         }
 
         private XYPoint CreateXYPoint(IDataChartInput inputData)
@@ -489,15 +488,13 @@ namespace PowdImpedMeasApp
             xyPoint.X.ElementData.Clear();
             foreach (E_POWDER_PARAM dispPrm in this.DispXTbl[E_MEAS_MODE.AC_CONT])
             {
-                double val = dataPow.GetDataAverage(dispPrm, true);
-                xyPoint.X.ElementData.Add(val);
+                xyPoint.X.ElementData.Add(dataPow.GetDataAverage(dispPrm, true));
             }
 
             xyPoint.Y.ElementData.Clear();
             foreach (E_POWDER_PARAM dispPrm in this.DispYTbl[E_MEAS_MODE.AC_CONT])
             {
-                double val = dataPow.GetDataAverage(dispPrm, true);
-                xyPoint.Y.ElementData.Add(val);
+                xyPoint.Y.ElementData.Add(dataPow.GetDataAverage(dispPrm, true));
             }
         }
 
@@ -605,9 +602,8 @@ namespace PowdImpedMeasApp
             {
                 seriTitles.Remove(item);
             }
-            int dataCnt = seriTitles.Count();
 
-            if (dataCnt <= 0)
+            if (seriTitles.Count <= 0)
             {
                 //-- 凡例自体を削除
                 SeriesTitleTbl.Remove(sery);

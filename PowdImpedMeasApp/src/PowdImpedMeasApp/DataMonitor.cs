@@ -196,7 +196,7 @@ namespace PowdImpedMeasApp
                 SetProperty(ref m_eUnitWait, value);
 
                 //setStrを走らせて表示の変更を反映する。
-                if (ValuePress == double.MinValue)
+                if (ValuePress == UNKNOWN_VALUE_PRESS_D)
                 {
                     SetStrValuePress(UNKNOWN_VALUE_PRESS, false);
                 }
@@ -247,9 +247,8 @@ namespace PowdImpedMeasApp
 
             if (isError)
             {
-                string strErr = value;
                 StrValuePress = "--- " + strUnit;//全てエラー文字列のプロパティ変更の後に実行する必要がある。
-                StrErrorPress = strErr; //全てエラー文字列のプロパティ変更の前に実行する必要がある。
+                StrErrorPress = value; //全てエラー文字列のプロパティ変更の前に実行する必要がある。
             }
             else
             {
@@ -271,9 +270,8 @@ namespace PowdImpedMeasApp
 
             if (isError)
             {
-                string strErr = value;
                 StrValueDisp = "--- mm";
-                StrErrorDisp = strErr;
+                StrErrorDisp = value;
             }
             else
             {
