@@ -18,6 +18,12 @@ namespace PowdImpedMeasApp.Tests
             protected override string GetTaskName() { return "test"; }
         }
 
+        /// <summary>前処理の初回で例外を投げるタスク</summary>
+        private class CPreProcThrowTask : CTestTask
+        {
+            protected override bool TaskPreProc() { throw new System.InvalidOperationException("pre"); }
+        }
+
         [Fact]
         public void Task_RetriesPreUntilSuccess_RunsMain_AndPostOnceOnStop()
         {
@@ -37,6 +43,19 @@ namespace PowdImpedMeasApp.Tests
             Assert.Equal(EN_TASK_STATE.STOP_COMP, task.TaskState);
             Assert.True(states.IndexOf(EN_TASK_STATE.PRE_PROC_COMP) < states.IndexOf(EN_TASK_STATE.MAIN_PROC));
             Assert.True(states.IndexOf(EN_TASK_STATE.POST_PROC_COMP) < states.IndexOf(EN_TASK_STATE.STOP_COMP));
+        }
+
+        [Fact]
+        public void Task_PreProcThrowsAtFirstAttempt_StaysPreProcAbort()
+        {
+            var task = new CPreProcThrowTask();
+
+            Assert.True(task.TaskStart());
+            for (int i = 0; i < 200 && task.TaskState != EN_TASK_STATE.PRE_PROC_ABORT; i++) { Thread.Sleep(10); }
+
+            Assert.Equal(EN_TASK_STATE.PRE_PROC_ABORT, task.TaskState);
+            Assert.Empty(task.Calls);
+            Assert.True(task.TaskStop());
         }
     }
 }

@@ -226,12 +226,13 @@ namespace TaskCtrl
                 // 変数の初期化
                 m_bTaskKillFlag = false;
 
-                m_Task = LoopProcAsync(m_nTaskIntervalTime);
-
                 m_bIsRunning = true;
 
                 TaskState = EN_TASK_STATE.START_COMP;
                 ProcNotifyEvent(this, new CTaskStateEventArgs(EN_TASK_STATE.START_COMP));
+
+                // 前処理から呼出し元のスレッドでなくスレッドプールで実行する
+                m_Task = Task.Run(() => LoopProcAsync(m_nTaskIntervalTime));
             }
             catch (Exception e)
             {

@@ -208,10 +208,10 @@ namespace TaskCtrl
 				m_Thread = new Thread(new ThreadStart(this.LoopProcThread));
 				m_Thread.Priority = m_ThreadPriority;
 				m_Thread.IsBackground = m_bThreadBackground;
-				m_Thread.Start();
 				m_bIsRunning = true;
 				TaskState = EN_TASK_STATE.START_COMP;
 				ProcNotifyEvent(this, new CTaskStateEventArgs(EN_TASK_STATE.START_COMP));
+				m_Thread.Start();
 			}
 			catch (Exception ex)
 			{
